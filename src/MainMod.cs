@@ -43,8 +43,8 @@ namespace JalroMex
 
         internal static string getApplicationDir()
         {
-            // CodeBase is a file URI, so the returned folder keeps the URI form of the path.
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            // CodeBase is a file URI; LocalPath gives the folder as a local path.
+            return Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         }
 
         //
@@ -55,8 +55,8 @@ namespace JalroMex
         //
         // Variáveis Chave para Cifrar Encriptação triedes
         //
-        internal static byte[] k = new byte[24];
-        internal static byte[] iv = new byte[8];
+        internal static byte[] k = { 0x3B, 0x91, 0x5E, 0x07, 0xC4, 0x28, 0xAF, 0x63, 0x12, 0xD9, 0x7A, 0xE5, 0x40, 0x86, 0x1F, 0xB2, 0x6C, 0x35, 0xF8, 0x0D, 0x94, 0x57, 0xEA, 0x21 };
+        internal static byte[] iv = { 0x8E, 0x14, 0x73, 0xC9, 0x2A, 0xD6, 0x5B, 0x30 };
 
      
             internal static bool existeconfig = false;

@@ -1,0 +1,29 @@
+using System.Reflection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JalroMex.Tests
+{
+    /// <summary>Reaches the forms' private handlers and controls, as their keys and buttons do.</summary>
+    static class Ajuda
+    {
+        const BindingFlags Todos = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        public static object Chama(object o, string metodo, params object[] args)
+        {
+            try { return o.GetType().GetMethod(metodo, Todos).Invoke(o, args); }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        public static T Campo<T>(object o, string nome)
+        {
+            return (T)o.GetType().GetField(nome, Todos).GetValue(o);
+        }
+
+        public static void Clique(object form, string botao)
+        {
+            Chama(form, botao, new object(), System.EventArgs.Empty);
+        }
+    }
+}
