@@ -25,5 +25,25 @@ namespace JalroMex.Tests
         {
             Chama(form, botao, new object(), System.EventArgs.Empty);
         }
+
+        /// <summary>Acts on the next form of type T once it is open (for modal dialogs).</summary>
+        public static void QuandoAbrir<T>(System.Action<T> accao) where T : System.Windows.Forms.Form
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
+                {
+                    if (f is T && f.Visible)
+                    {
+                        timer.Stop();
+                        accao((T)f);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
     }
 }
