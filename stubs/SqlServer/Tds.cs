@@ -53,7 +53,7 @@ namespace SqlServerStub
         // Clears the MORE bit of the last DONE, or adds a final DONE when there is none.
         public void Finish(int token, int extraStatus)
         {
-            if (LastDone >= 0 && extraStatus == 0 && Buf.GetBuffer()[LastDone] == token)
+            if (LastDone >= 0 && LastDone + 13 == Buf.Length && extraStatus == 0 && Buf.GetBuffer()[LastDone] == token)
             { Buf.GetBuffer()[LastDone + 1] &= 0xFE; return; }
             Done(token, extraStatus, 0, 0);
         }
@@ -274,6 +274,8 @@ namespace SqlServerStub
                     {
                         var err = SqlErr.From(e);
                         w.Error(err.Number, 16, err.Message);
+                        if (InTx && SQLitePCL.raw.sqlite3_get_autocommit(Db.Handle) != 0)
+                        { InTx = false; w.EnvChange(10, new byte[0], BitConverter.GetBytes(txId)); }
                         w.Done(type == 3 ? 0xFE : 0xFD, 2, 0, 0);
                     }
                     Send(w, 4);
@@ -304,8 +306,8 @@ namespace SqlServerStub
         public void EndTx(TdsWriter w, bool commit)
         {
             if (!InTx) throw new SqlErr(3902, "The " + (commit ? "COMMIT" : "ROLLBACK") + " TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-            InTx = false;
-            Sql.Run(Db, commit ? "COMMIT" : "ROLLBACK");
+            try { Sql.Run(Db, commit ? "COMMIT" : "ROLLBACK"); }
+            finally { InTx = SQLitePCL.raw.sqlite3_get_autocommit(Db.Handle) == 0; }
             w.EnvChange(commit ? 9 : 10, new byte[0], BitConverter.GetBytes(txId));
         }
 
