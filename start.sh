@@ -1,8 +1,10 @@
 #!/usr/bin/env bash
 # Starts the stand-in SQL Server (schema and sample data) and then the program, in Xvfb.
-# DISPLAY is used when set; otherwise an Xvfb is started on :99. PORT picks the server's port.
+# DISPLAY is used when set; otherwise an Xvfb with a window manager is started on :99.
+# PORT picks the server's port.
 set -eu
 cd "$(dirname "$0")"
+bash install.sh
 PORT=${PORT:-14330}
 dotnet build stubs/SqlServer -c Release -v q -nologo
 dotnet build src/JalroMex.csproj -c Release -v q -nologo
@@ -15,6 +17,8 @@ if [ -z "${DISPLAY:-}" ]; then
   Xvfb :99 -screen 0 640x480x24 & xvfb=$!
   export DISPLAY=:99
   sleep 1
+  # Without a window manager a new dialog is never made active, and Mono then ignores its Close.
+  matchbox-window-manager -use_titlebar no & xvfb="$xvfb $!"
 fi
 cd src/bin/Release/net48
 mono JalroMex.exe

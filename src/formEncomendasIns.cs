@@ -326,6 +326,7 @@ namespace JalroMex
             //
             // butQuantidade
             //
+            this.butQuantidade.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.butQuantidade.Location = new System.Drawing.Point(0, 3);
             this.butQuantidade.Name = "butQuantidade";
             this.butQuantidade.Size = new System.Drawing.Size(113, 20);
@@ -335,6 +336,7 @@ namespace JalroMex
             //
             // butFinalizar
             //
+            this.butFinalizar.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.butFinalizar.Location = new System.Drawing.Point(128, 3);
             this.butFinalizar.Name = "butFinalizar";
             this.butFinalizar.Size = new System.Drawing.Size(104, 20);
@@ -344,6 +346,7 @@ namespace JalroMex
             //
             // butSair
             //
+            this.butSair.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.butSair.Location = new System.Drawing.Point(246, 3);
             this.butSair.Name = "butSair";
             this.butSair.Size = new System.Drawing.Size(72, 20);
