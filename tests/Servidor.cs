@@ -29,7 +29,10 @@ namespace JalroMex.Tests
             processo = Process.Start(new ProcessStartInfo("dotnet", string.Format(
                 "\"{0}/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll\" --port {1} --login pda --password pda2026 --db \"{2}\" \"{0}/db/schema.sql\" \"{0}/stubs/SqlServer/sample.sql\"",
                 raiz, porta, db)) { UseShellExecute = false, RedirectStandardOutput = true });
-            while (processo.StandardOutput.ReadLine() != "ready") { }
+            string linha;
+            while ((linha = processo.StandardOutput.ReadLine()) != "ready")
+                if (linha == null)
+                    throw new InvalidOperationException("the stand-in server did not start");
             MainMod.SQLServer = "127.0.0.1," + porta;
             MainMod.SQLLogin = "pda";
             MainMod.SQLPassword = "pda2026";

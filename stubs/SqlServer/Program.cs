@@ -25,7 +25,6 @@ namespace SqlServerStub
                 else if (a == "--login" && i + 1 < args.Length) Login = args[++i];
                 else if (a == "--password" && i + 1 < args.Length) Password = args[++i];
                 else if (a == "--db" && i + 1 < args.Length) DbFile = Path.GetFullPath(args[++i]);
-                else if (a.StartsWith("--")) { Console.Error.WriteLine("unknown option " + a); return 2; }
                 else files.Add(a);
             }
             if (port <= 0 || Login == null || Password == null || DbFile == null)
@@ -34,18 +33,18 @@ namespace SqlServerStub
                 return 2;
             }
 
+            // The .sql files are loaded only into a new database; an existing one is used as it is.
             bool create = !File.Exists(DbFile);
             try
             {
                 var loader = new Session(null, 1);
                 Sql.Run(loader.Db, "PRAGMA journal_mode=WAL");
                 Sql.LoadCatalog(loader.Db);
-                if (create && files.Count > 0)
+                if (create)
                 {
-                    Sql.Run(loader.Db, "BEGIN"); loader.InTx = true;
+                    Sql.Run(loader.Db, "BEGIN");
                     foreach (var f in files) Sql.LoadFile(loader, f);
-                    if (loader.InTx) Sql.Run(loader.Db, "COMMIT");
-                    Sql.RefreshIdentity(loader.Db);
+                    Sql.Run(loader.Db, "COMMIT");
                 }
                 loader.Db.Dispose();
             }
@@ -57,20 +56,15 @@ namespace SqlServerStub
             }
 
             var listener = new TcpListener(IPAddress.Loopback, port);
-            try { listener.Start(); }
-            catch (SocketException e) { Console.Error.WriteLine("SqlServer: cannot listen on 127.0.0.1:" + port + ": " + e.Message); return 1; }
+            listener.Start();
             Console.WriteLine("ready");
             Console.Out.Flush();
             while (true)
             {
                 var client = listener.AcceptTcpClient();
                 client.NoDelay = true;
-                try
-                {
-                    var s = new Session(client, Interlocked.Increment(ref nextSpid));
-                    new Thread(s.Run) { IsBackground = true }.Start();
-                }
-                catch (Exception e) { Console.Error.WriteLine("SqlServer: " + e.Message); client.Close(); }
+                var s = new Session(client, Interlocked.Increment(ref nextSpid));
+                new Thread(s.Run) { IsBackground = true }.Start();
             }
         }
     }
