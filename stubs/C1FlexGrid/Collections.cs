@@ -151,8 +151,6 @@ namespace C1.Win.C1FlexGrid
             get { return List.Count; }
             set
             {
-                if (Grid.View != null)
-                    throw new InvalidOperationException("The row count of a bound grid follows its data source.");
                 while (List.Count < value)
                     List.Add(new Row(this));
                 if (List.Count > value)
@@ -169,12 +167,6 @@ namespace C1.Win.C1FlexGrid
             set
             {
                 value = Math.Max(0, value);
-                if (Grid.View == null)
-                {
-                    while (List.Count < value)
-                        List.Add(new Row(this));
-                    fixedCount = value;
-                }
                 for (; fixedCount < value; fixedCount++)
                     List.Insert(0, new Row(this));
                 for (; fixedCount > value; fixedCount--)
