@@ -898,8 +898,8 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
             {
                 cmd.CommandText = "saldoproduto_proarmloclote_dtfabricovalidade";
             }
-            // The two blocks below have the same condition, so when they apply, "SaldoProduto_Pro"
-            // always ends up replacing "SaldoProduto_ProLote".
+            // Without warehouse and location: "SaldoProduto_ProLote" when a lot is given,
+            // "SaldoProduto_Pro" when it is not.
             if (Armazem.Trim() == "" && Localizacao.Trim() == "" && Lote.Trim() != "")
             {
                 if (Estacao.Trim() == "" || Sexo.Trim() == "" || Referencia.Trim() == "" || Modelo.Trim() == "" || Cor.Trim() == "" || Tamanho.Trim() == "" || Comprimento.Trim() == "" || Fornece.Trim() == "")
@@ -907,7 +907,7 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
                     cmd.CommandText = "SaldoProduto_ProLote";
                 }
             }
-            if (Armazem.Trim() == "" && Localizacao.Trim() == "" && Lote.Trim() != "")
+            if (Armazem.Trim() == "" && Localizacao.Trim() == "" && Lote.Trim() == "")
             {
                 if (Estacao.Trim() == "" || Sexo.Trim() == "" || Referencia.Trim() == "" || Modelo.Trim() == "" || Cor.Trim() == "" || Tamanho.Trim() == "" || Comprimento.Trim() == "" || Fornece.Trim() == "")
                 {

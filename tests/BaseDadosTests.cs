@@ -145,6 +145,7 @@ namespace JalroMex.Tests
                 Assert.Equal(3, eg.SaldoProduto(conn, "P002", "01", "", "", "", "", "", "", "", "", "", "", "", ""));
                 Assert.Equal(23, eg.SaldoProduto(conn, "P002", "", "", "", "", "", "", "", "", "", "", "", "", ""));
                 Assert.Equal(30, eg.SaldoProduto(conn, "P004", "01", "0", "L2026A", "", "", "", "", "", "", "", "", "", ""));
+                Assert.Equal(30, eg.SaldoProduto(conn, "P004", "", "", "L2026A", "", "", "", "", "", "", "", "", "", ""));
                 Assert.Equal(0, eg.SaldoProduto(conn, "NAOEXISTE", "01", "", "", "", "", "", "", "", "", "", "", "", ""));
             }
         }
