@@ -40,81 +40,89 @@ namespace JalroMex
             SqlCmd.CommandText = string.Format("Select decvalor,arrevalor,decdesc,arredesc,deciva,arreiva,decmerlin,arremerlin,decdesclin,arredesclin,decivalin,arreivalin,decmergeral,arremergeral,decdescgeral,arredescgeral,decivageral,arreivageral,dectotalgeral,arretotalgeral from {0} with(nolock) where codigo=@codigo", strTabela);
             SqlCmd.Parameters.Add("@codigo", System.Data.SqlDbType.VarChar).Value = strEntidade ?? "";
             SqlDataReader rsClientes = SqlCmd.ExecuteReader();
-            if (rsClientes.Read())
+            // The reader is closed even when the rounding throws, so the connection is not left
+            // busy.
+            try
             {
-                object vlrArrendonda;
-                object vlrTipoArredonda;
+                if (rsClientes.Read())
+                {
+                    object vlrArrendonda;
+                    object vlrTipoArredonda;
 
-                // If intTipoArredonda matches none of the branches, rounding runs with 0 places
-                // and mode 0. That falls into ArredondaVal's default branch, which truncates.
-                vlrArrendonda = 0;
-                vlrTipoArredonda = 0;
+                    // If intTipoArredonda matches none of the branches, rounding runs with 0 places
+                    // and mode 0. That falls into ArredondaVal's default branch, which truncates.
+                    vlrArrendonda = 0;
+                    vlrTipoArredonda = 0;
 
-                if (intTipoArredonda == TipoArredondamento.Valor_Iliquido)
-                {
-                    vlrArrendonda = rsClientes["decvalor"];
-                    vlrTipoArredonda = rsClientes["arrevalor"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.Valor_Desconto)
-                {
-                    vlrArrendonda = rsClientes["decdesc"];
-                    vlrTipoArredonda = rsClientes["arredesc"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.Valor_IVA)
-                {
-                    vlrArrendonda = rsClientes["deciva"];
-                    vlrTipoArredonda = rsClientes["arreiva"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.ValorProdutos_Iliquido)
-                {
-                    vlrArrendonda = rsClientes["decmerlin"];
-                    vlrTipoArredonda = rsClientes["arremerlin"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.ValorProdutos_Desconto)
-                {
-                    vlrArrendonda = rsClientes["decdesclin"];
-                    vlrTipoArredonda = rsClientes["arredesclin"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.ValorProdutos_IVA)
-                {
-                    vlrArrendonda = rsClientes["decivalin"];
-                    vlrTipoArredonda = rsClientes["arreivalin"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.Total_Iliquido)
-                {
-                    vlrArrendonda = rsClientes["decmergeral"];
-                    vlrTipoArredonda = rsClientes["arremergeral"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.Total_Desconto)
-                {
-                    vlrArrendonda = rsClientes["decdescgeral"];
-                    vlrTipoArredonda = rsClientes["arredescgeral"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.Total_IVA)
-                {
-                    vlrArrendonda = rsClientes["decivageral"];
-                    vlrTipoArredonda = rsClientes["arreivageral"];
-                }
-                else if (intTipoArredonda == TipoArredondamento.Total_Total)
-                {
-                    vlrArrendonda = rsClientes["dectotalgeral"];
-                    vlrTipoArredonda = rsClientes["arretotalgeral"];
-                }
+                    if (intTipoArredonda == TipoArredondamento.Valor_Iliquido)
+                    {
+                        vlrArrendonda = rsClientes["decvalor"];
+                        vlrTipoArredonda = rsClientes["arrevalor"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.Valor_Desconto)
+                    {
+                        vlrArrendonda = rsClientes["decdesc"];
+                        vlrTipoArredonda = rsClientes["arredesc"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.Valor_IVA)
+                    {
+                        vlrArrendonda = rsClientes["deciva"];
+                        vlrTipoArredonda = rsClientes["arreiva"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.ValorProdutos_Iliquido)
+                    {
+                        vlrArrendonda = rsClientes["decmerlin"];
+                        vlrTipoArredonda = rsClientes["arremerlin"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.ValorProdutos_Desconto)
+                    {
+                        vlrArrendonda = rsClientes["decdesclin"];
+                        vlrTipoArredonda = rsClientes["arredesclin"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.ValorProdutos_IVA)
+                    {
+                        vlrArrendonda = rsClientes["decivalin"];
+                        vlrTipoArredonda = rsClientes["arreivalin"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.Total_Iliquido)
+                    {
+                        vlrArrendonda = rsClientes["decmergeral"];
+                        vlrTipoArredonda = rsClientes["arremergeral"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.Total_Desconto)
+                    {
+                        vlrArrendonda = rsClientes["decdescgeral"];
+                        vlrTipoArredonda = rsClientes["arredescgeral"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.Total_IVA)
+                    {
+                        vlrArrendonda = rsClientes["decivageral"];
+                        vlrTipoArredonda = rsClientes["arreivageral"];
+                    }
+                    else if (intTipoArredonda == TipoArredondamento.Total_Total)
+                    {
+                        vlrArrendonda = rsClientes["dectotalgeral"];
+                        vlrTipoArredonda = rsClientes["arretotalgeral"];
+                    }
 
 
-                int intCasasDec = cDiversos.drint(vlrArrendonda);
-                // The customer's setting can lower the decimal places but can never go above
-                // MainMod.DecimaisGeral.
-                if (intCasasDec > MainMod.DecimaisGeral)
-                {
-                    intCasasDec = MainMod.DecimaisGeral;
-                }
+                    int intCasasDec = cDiversos.drint(vlrArrendonda);
+                    // The customer's setting can lower the decimal places but can never go above
+                    // MainMod.DecimaisGeral.
+                    if (intCasasDec > MainMod.DecimaisGeral)
+                    {
+                        intCasasDec = MainMod.DecimaisGeral;
+                    }
             
-                curValorFinal = ArredondaVal(curValor_a_Arredondar,
-                                            intCasasDec, vlrTipoArredonda);
+                    curValorFinal = ArredondaVal(curValor_a_Arredondar,
+                                                intCasasDec, vlrTipoArredonda);
 
+                }
             }
-            rsClientes.Close();
+            finally
+            {
+                rsClientes.Close();
+            }
 
             return curValorFinal;
         }
@@ -161,6 +169,13 @@ namespace JalroMex
                 return curVal;
             }
 
+            // A negative amount is rounded by its magnitude, so truncation and round-up work
+            // away from zero the same as for a positive amount.
+            if (curVal < 0)
+            {
+                return -ArredondaVal(-curVal, CasasDec, Tipo);
+            }
+
             strNomeDoc = Convert.ToString(Math.Floor(curVal)).Trim();
             strValCompleto = Convert.ToString(curVal).Trim();
 
@@ -183,10 +198,13 @@ namespace JalroMex
                 return curVal;
             }
 
-            string strDecimais = Convert.ToString(curVal - Math.Floor(curVal)).Trim();
+            // The decimals are taken from the text form of curVal itself, since the text of
+            // curVal - Math.Floor(curVal) can carry binary noise such as 0.340999999999999.
+            string strDecimais = "0" + strValCompleto.Substring(strNomeDoc.Length);
 
             strParte2 = strDecimais.Substring(2, i);
-            curResParte2 = Convert.ToDouble(strParte2.Substring(0, intCasasDec));
+            // The leading "0" reads no kept digits, at 0 places, as 0.
+            curResParte2 = Convert.ToDouble("0" + strParte2.Substring(0, intCasasDec));
             // curCasasDec holds the digits beyond the kept places. Any nonzero value here means
             // mode 3 has something to round up.
             curCasasDec = Convert.ToDouble(strParte2.Substring(intCasasDec, i - intCasasDec));
@@ -194,7 +212,6 @@ namespace JalroMex
             strParte1 = strNomeDoc;
 
             string cons = curResParte2.ToString();
-            string cons2 = curCasasDec.ToString();
 
             if (intCasasDec > 0)
             {
@@ -210,27 +227,27 @@ namespace JalroMex
                         }
                         return (Math.Round(curVal, intCasasDec));
                     case 2:
-                        strParte1 = string.Format("{0}.{1}", strParte1, curResParte2.ToString().Trim());
+                        // The kept digits are padded back to their places, so 12.056 keeps
+                        // 12.05 and not 12.5.
+                        strParte1 = string.Format("{0}.{1}", strParte1, curResParte2.ToString().PadLeft(intCasasDec, '0'));
                         return (Convert.ToDouble(strParte1));
                     // Round up: the kept digits are raised by one. The branch inside carries into
-                    // the integer part when the digits taken from the tail come out as zero.
+                    // the integer part when the raised digits come out as zero, as 99 to 100.
                     case 3:
                         if (curCasasDec > 0)
                         {
                             curResParte2 = curResParte2 + 1;
-                            // Right_String throws if comp is longer than cons2, so this depends on
-                            // the tail having at least intCasasDec digits.
-                            if ((Convert.ToDouble(Right_String(cons2, intCasasDec)) == 0))
+                            if ((Convert.ToDouble(Right_String(curResParte2.ToString().PadLeft(intCasasDec, '0'), intCasasDec)) == 0))
                             {
                                 curResParte2 = 0;
                                 strParte2 = string.Format("{0}.{1}", Convert.ToDouble(strParte1) + 1, curResParte2);
                                 return (Convert.ToDouble(strParte2));
                             }
                         }
-                        strParte1 = string.Format("{0}.{1}", Convert.ToDouble(strParte1), curResParte2);
+                        strParte1 = string.Format("{0}.{1}", Convert.ToDouble(strParte1), curResParte2.ToString().PadLeft(intCasasDec, '0'));
                         return (Convert.ToDouble(strParte1));
                     default:
-                        strParte1 = string.Format("{0}.{1}", Convert.ToDouble(strParte1), curResParte2);
+                        strParte1 = string.Format("{0}.{1}", Convert.ToDouble(strParte1), curResParte2.ToString().PadLeft(intCasasDec, '0'));
                         return Convert.ToDouble(strParte1);
                 }
             }
@@ -254,7 +271,7 @@ namespace JalroMex
                         if (curCasasDec > 0)
                         {
                             strParte1 = string.Format("{0}.{1}", strParte1, curResParte2);
-                            return (Convert.ToDouble(strParte1 + 1));
+                            return (Convert.ToDouble(strParte1) + 1);
                         }
                         else
                         {
@@ -359,7 +376,7 @@ namespace JalroMex
                     if (Boleu == false)
                     {
                         //marca como registo valido para registos sem data
-                        if (rs["datainicial"].ToString().Trim() == "" && rs["datainicial"].ToString().Trim() == "")
+                        if (rs["datainicial"].ToString().Trim() == "" && rs["datafinal"].ToString().Trim() == "")
                         {
                             TabDescontosArray rowArray = new TabDescontosArray();
 
@@ -390,7 +407,7 @@ namespace JalroMex
             {
                 if (t.zero != -1)
                 {
-                    if ((t.zero > 0) && (t.zero <= min) && (t.um > pw_RegistoEncontrado) && (t.dois <= min2))
+                    if ((t.zero > 0) && ((t.zero < min) || ((t.zero == min) && (t.um > pw_RegistoEncontrado))) && (t.dois <= min2))
                     {
                         min = t.zero;
                         min2 = t.dois;
@@ -571,9 +588,8 @@ namespace JalroMex
 
                         // Typed discounts apply only when neither desccli nor descpro is filled
                         // in. If desccli is filled, the customer's discount1-3 are used. If only
-                        // descpro is filled, this outer test already fails and the customer branch
-                        // below is taken.
-                        if ((rsRefTabDescontos["desccli"].ToString().Trim() == ""))
+                        // descpro is filled, the product's discount1-3 are used.
+                        if ((rsRefTabDescontos["desccli"].ToString().Trim() == "") && (rsRefTabDescontos["descpro"].ToString().Trim() == ""))
                         {
                             if ((rsRefTabDescontos["descpro"].ToString().Trim() == ""))
                             {
@@ -1505,7 +1521,8 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
 
         /// <summary>
         /// Returns the next order control number and stores it in configenc within trans. If
-        /// configenc has no row, the result is 0 and nothing is updated.
+        /// configenc has no row, the result is 0 and nothing is updated. The read takes an update
+        /// lock held until trans ends, so a second session waits and reads the raised number.
         /// </summary>
         public int ProximoNumControloEncomenda(SqlTransaction trans)
         {
@@ -1514,7 +1531,7 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
             SqlCommand SqlCmd = new SqlCommand();
             SqlCmd.Connection = conn; SqlCmd.Transaction = trans;
 
-            SqlCmd.CommandText = "Select numcontrolo from configenc with (nolock) ";
+            SqlCmd.CommandText = "Select numcontrolo from configenc with (updlock) ";
             SqlCmd.ExecuteNonQuery();
             SqlDataReader rs = SqlCmd.ExecuteReader();
             cDiversos cDiversos = new cDiversos();

@@ -234,40 +234,45 @@ namespace JalroMex
             // value would fail; an empty code then matches only a product whose code is empty.
             cmd.Parameters.Add(new SqlParameter("@codigo", (object)codigo ?? String.Empty));
             cmd.CommandText = sqlstr.ToString();
-            // The connection must already be open; an exception from ExecuteReader or the reads
-            // leaves the reader and command undisposed, and the reader keeps the connection busy
-            // until Close.
+            // The connection must already be open; the reader is closed and the command
+            // disposed even when a read throws, so the connection is not left busy.
             SqlDataReader dr = cmd.ExecuteReader();
-            // Only the first row is read; codigo is assumed unique, and any further rows are
-            // ignored.
-            if (dr.Read())
+            try
             {
-                cDiversos db = new cDiversos();
-                // Text columns use ToString, so a NULL column becomes an empty string, never null.
-                m_Codigo = dr["codigo"].ToString();
-                m_Descricao = dr["descricao"].ToString();
-                // Numeric columns go through cDiversos helpers instead of direct casts, so
-                // nullable columns are converted without a cast on DBNull.
-                m_PMCusto = db.drdouble(dr["precomediocusto"]);
-                m_UPCompra = db.drdouble(dr["ultprecocompra"]);
-                m_UPCusto = db.drdouble(dr["ultprecocusto"]);
-                m_Fornecedor = dr["ForneceExterno"].ToString();
-                m_Medic = dr["medic"].ToString();
-                m_ProdutoLote = db.drint(dr["lote"]);
-                m_ControlaExistencia = dr["CtrlExistencia"].ToString();
-                m_IvaTaxaCompra = db.drdouble(dr["ivataxacompra"]);
-                m_IvaTaxaVenda = db.drdouble(dr["ivataxavenda"]);
-                m_IvaTabVenda = dr["Ivatabvenda"].ToString();
-                m_IvaTabCompra = dr["IvatabCompra"].ToString();
-                // Comes from Tabiva for the sales table only; it is not looked up for
-                // IvaTabCompra.
-                m_IvaIncluido = db.drint(dr["incluido"]);
-                m_UnidadeVenda = dr["unidadevenda"].ToString();
-                m_Vendedor = dr["VendedorHabitual"].ToString();
+                // Only the first row is read; codigo is assumed unique, and any further rows are
+                // ignored.
+                if (dr.Read())
+                {
+                    cDiversos db = new cDiversos();
+                    // Text columns use ToString, so a NULL column becomes an empty string, never null.
+                    m_Codigo = dr["codigo"].ToString();
+                    m_Descricao = dr["descricao"].ToString();
+                    // Numeric columns go through cDiversos helpers instead of direct casts, so
+                    // nullable columns are converted without a cast on DBNull.
+                    m_PMCusto = db.drdouble(dr["precomediocusto"]);
+                    m_UPCompra = db.drdouble(dr["ultprecocompra"]);
+                    m_UPCusto = db.drdouble(dr["ultprecocusto"]);
+                    m_Fornecedor = dr["ForneceExterno"].ToString();
+                    m_Medic = dr["medic"].ToString();
+                    m_ProdutoLote = db.drint(dr["lote"]);
+                    m_ControlaExistencia = dr["CtrlExistencia"].ToString();
+                    m_IvaTaxaCompra = db.drdouble(dr["ivataxacompra"]);
+                    m_IvaTaxaVenda = db.drdouble(dr["ivataxavenda"]);
+                    m_IvaTabVenda = dr["Ivatabvenda"].ToString();
+                    m_IvaTabCompra = dr["IvatabCompra"].ToString();
+                    // Comes from Tabiva for the sales table only; it is not looked up for
+                    // IvaTabCompra.
+                    m_IvaIncluido = db.drint(dr["incluido"]);
+                    m_UnidadeVenda = dr["unidadevenda"].ToString();
+                    m_Vendedor = dr["VendedorHabitual"].ToString();
+                }
+                else { i = false; };
             }
-            else { i = false; };
-            dr.Close();
-            cmd.Dispose();
+            finally
+            {
+                dr.Close();
+                cmd.Dispose();
+            }
             return i;
         }
     }

@@ -154,8 +154,7 @@ namespace JalroMex
                 moeda_e_p = " Cêntimos";
                 moeda_m = " Dollar";
                 moeda_m_p = " Dollars";
-                // moeda_zero is still empty here, so zero amounts read " Zero " with no unit name.
-                moeda_zero = " Zero " + moeda_zero;
+                moeda_zero = " Zero" + moeda_m_p;
             }
             if (Cambio == "EUROS")
             {
@@ -163,7 +162,7 @@ namespace JalroMex
                 moeda_e_p = " Cêntimos";
                 moeda_m = " Euro";
                 moeda_m_p = " Euros";
-                moeda_zero = " Zero " + moeda_zero;
+                moeda_zero = " Zero" + moeda_m_p;
             }
             if (Cambio == "ESCUDOS")
             {
@@ -171,7 +170,7 @@ namespace JalroMex
                 moeda_e_p = " Centavos";
                 moeda_m = " Escudo";
                 moeda_m_p = " Escudos";
-                moeda_zero = " Zero " + moeda_zero;
+                moeda_zero = " Zero" + moeda_m_p;
             }
             // An empty Cambio returns an empty string. Any other unmatched value produces number
             // words without unit names.
@@ -328,7 +327,7 @@ namespace JalroMex
                                 }
                                 else
                                 {
-                                    if ((((i == 5) && inteiro.Substring(0, 5) == "     ") || (inteiro.Substring(3, 3) == "001")))
+                                    if ((i == 5) && ((inteiro.Substring(0, 5) == "     ") || (inteiro.Substring(3, 3) == "001")))
                                     {
                                         componente.Append("Mil ");
                                         blanco = 1;
@@ -422,7 +421,7 @@ namespace JalroMex
                 if (inteiro.Substring(i, 1) == sep_dec)     // o->
                 {
                     // The padded integer part before the separator picks the singular for exactly
-                    // 1 and the plural above 1. Only a total of zero gives " Zero ".
+                    // 1 and the plural above 1. Only a total of zero gives " Zero" with the plural.
                     if (Convert.ToInt32(inteiro.Substring(0, i)) == 1)
                         componente.Append(moeda_m);
 

@@ -116,6 +116,9 @@ namespace JalroMex.Tests
             Assert.Equal(new double[] { 1, 1.20, 12, 0, 0 }, ver("C001", "P001"));
             servidor.Valor(insere, "@ini", "2027-01-01", "@fim", "2027-01-02", "@tipo", "T", "@preco", 0.5, "@pro", "", "@d1", 3);
             Assert.Equal(new double[] { 1, 1.20, 12, 0, 0 }, ver("C001", "P001"));
+            servidor.Valor("update tabdescontos set DescPro='S' where PrecoDesc='D'");
+            servidor.Valor("update produtos set descontovenda1=7 where codigo='P001'");
+            Assert.Equal(new double[] { 1, 1.20, 7, 0, 0 }, ver("C001", "P001"));
         }
 
         [Fact]

@@ -21,6 +21,13 @@ namespace JalroMex.Tests
             Assert.Equal(12.3456, eg.ArredondaVal(12.3456, 2, 4));
             Assert.Equal(2.35, eg.ArredondaVal(2.345, 2, 1));
             Assert.Equal(12.5, eg.ArredondaVal(12.5, 2, 1));
+            Assert.Equal(13, eg.ArredondaVal(12.5, 0, 1));
+            Assert.Equal(12, eg.ArredondaVal(12.7, 0, 2));
+            Assert.Equal(13, eg.ArredondaVal(12.3, 0, 3));
+            Assert.Equal(12.35, eg.ArredondaVal(12.341, 2, 3));
+            Assert.Equal(13, eg.ArredondaVal(12.991, 2, 3));
+            Assert.Equal(12.05, eg.ArredondaVal(12.056, 2, 2));
+            Assert.Equal(-12.34, eg.ArredondaVal(-12.3456, 2, 2));
         }
 
         [Fact]
@@ -31,6 +38,7 @@ namespace JalroMex.Tests
             Assert.Contains("Cento e Vinte e Três Euros", texto);
             Assert.Contains("Quarenta e Cinco Cêntimos", texto);
             Assert.Contains("Duas", Funcoes.extenso(2, "EUROS", "F"));
+            Assert.Contains("Mil Um Euros e Um Cêntimo", Funcoes.extenso(1001001.01, "EUROS", "M"));
         }
 
         [Fact]

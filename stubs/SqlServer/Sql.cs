@@ -101,7 +101,7 @@ namespace SqlServerStub
         // Rewrites one masked statement from T-SQL to SQLite.
         public static string Translate(string t)
         {
-            t = Regex.Replace(t, @"\bwith\s*\(\s*nolock\s*\)", " ", I);
+            t = Regex.Replace(t, @"\bwith\s*\(\s*(nolock|updlock)\s*\)", " ", I);
             t = Regex.Replace(t, @"\bisnull\s*\(", "ifnull(", I);
             t = Regex.Replace(t, @"\bgetdate\s*\(\s*\)", "datetime('now','localtime')", I);
             t = Regex.Replace(t, @"@\w+", m => m.Value.ToLowerInvariant());
