@@ -38,6 +38,10 @@ namespace JalroMex
         {
             if (disposing)
             {
+                // Unhooks the grid, which may outlive this object.
+                grid.BeforeMouseDown -= new BeforeMouseDownEventHandler(grid_BeforeMouseDown);
+                grid.AfterSort -= new SortColEventHandler(grid_AfterSort);
+                grid.DataSource = null;
                 dt.Dispose();
                 view.Dispose();
             }
@@ -104,59 +108,61 @@ namespace JalroMex
         public void SaveColsWidths(string connSTR, string chave)
         {
 
-            System.Data.SqlClient.SqlConnection ml_conn = new System.Data.SqlClient.SqlConnection(connSTR);
-            ml_conn.Open();
-            System.Data.SqlClient.SqlCommand ml_comm = new System.Data.SqlClient.SqlCommand();
-            ml_comm.Connection = ml_conn;
-            // The LIKE prefix match deletes every key starting with chave, including keys of other
-            // grids whose prefix begins with the same text.
-            ml_comm.CommandText = "Delete from settings where chave like @chave";
-            ml_comm.Parameters.Add(new SqlParameter("@chave", chave + "%"));
-            ml_comm.ExecuteNonQuery();
-            foreach (Column col in grid.Cols)
+            using (System.Data.SqlClient.SqlConnection ml_conn = new System.Data.SqlClient.SqlConnection(connSTR))
             {
-                // The stored key is the prefix followed by the column name, for example prefix
-                // "F1_" and column "Codigo" give "F1_Codigo"; ReadColsWidths strips the prefix the
-                // same way.
-                string chavez = string.Format("{0}{1}", chave, col.Name);
-                // The same command object is reused for each insert, so the previous parameters
-                // must be cleared before new ones are added.
-                ml_comm.Parameters.Clear();
-                ml_comm.CommandText = "INSERT INTO Settings (chave,intvalue) VALUES (@chave,@intvalue)";
-                ml_comm.Parameters.Add(new SqlParameter("@chave", chavez));
-                ml_comm.Parameters.Add(new SqlParameter("@intvalue", col.Width));
+                ml_conn.Open();
+                System.Data.SqlClient.SqlCommand ml_comm = new System.Data.SqlClient.SqlCommand();
+                ml_comm.Connection = ml_conn;
+                // The "|" after the prefix keeps the LIKE match off the keys of other grids whose
+                // prefix begins with the same text.
+                ml_comm.CommandText = "Delete from settings where chave like @chave";
+                ml_comm.Parameters.Add(new SqlParameter("@chave", chave + "|%"));
                 ml_comm.ExecuteNonQuery();
+                foreach (Column col in grid.Cols)
+                {
+                    // The stored key is the prefix, a "|" and the column name, for example prefix
+                    // "F1" and column "Codigo" give "F1|Codigo"; ReadColsWidths strips them the
+                    // same way.
+                    string chavez = string.Format("{0}|{1}", chave, col.Name);
+                    // The same command object is reused for each insert, so the previous parameters
+                    // must be cleared before new ones are added.
+                    ml_comm.Parameters.Clear();
+                    ml_comm.CommandText = "INSERT INTO Settings (chave,intvalue) VALUES (@chave,@intvalue)";
+                    ml_comm.Parameters.Add(new SqlParameter("@chave", chavez));
+                    ml_comm.Parameters.Add(new SqlParameter("@intvalue", col.Width));
+                    ml_comm.ExecuteNonQuery();
+                }
+                ml_conn.Close();
             }
-            ml_conn.Close();
-            ml_conn.Dispose();
         }
 
         public void ReadColsWidths(string connSTR, string chave)
         {
-            System.Data.SqlClient.SqlConnection ml_conn = new System.Data.SqlClient.SqlConnection(connSTR);
-            ml_conn.Open();
-            System.Data.SqlClient.SqlCommand ml_comm = new System.Data.SqlClient.SqlCommand();
-            ml_comm.Connection = ml_conn;
-            ml_comm.CommandText = "Select chave,intvalue from settings where chave like @chave order by chave";
-            ml_comm.Parameters.Add(new SqlParameter("@chave", chave + "%"));
-            System.Data.SqlClient.SqlDataReader ml_reader = ml_comm.ExecuteReader();
-            while (ml_reader.Read())
+            using (System.Data.SqlClient.SqlConnection ml_conn = new System.Data.SqlClient.SqlConnection(connSTR))
             {
-                string chavez = ml_reader["chave"].ToString();
-                try
+                ml_conn.Open();
+                System.Data.SqlClient.SqlCommand ml_comm = new System.Data.SqlClient.SqlCommand();
+                ml_comm.Connection = ml_conn;
+                ml_comm.CommandText = "Select chave,intvalue from settings where chave like @chave order by chave";
+                ml_comm.Parameters.Add(new SqlParameter("@chave", chave + "|%"));
+                System.Data.SqlClient.SqlDataReader ml_reader = ml_comm.ExecuteReader();
+                while (ml_reader.Read())
                 {
-                    int w = System.Convert.ToInt32(ml_reader["intvalue"]);
-                    // Removes the prefix to get back the column name; an unknown column or a
-                    // non-numeric value throws and that setting is skipped by the empty catch.
-                    string nomex=chavez.Substring(chave.Length);
-                    grid.Cols[nomex.Trim()].Width = w;
+                    string chavez = ml_reader["chave"].ToString();
+                    try
+                    {
+                        int w = System.Convert.ToInt32(ml_reader["intvalue"]);
+                        // Removes the prefix and the "|" to get back the column name; an unknown column
+                        // or a non-numeric value throws and that setting is skipped by the empty catch.
+                        string nomex=chavez.Substring(chave.Length + 1);
+                        grid.Cols[nomex.Trim()].Width = w;
+                    }
+                    catch
+                    {
+                    }
                 }
-                catch
-                {
-                }
+                ml_conn.Close();
             }
-            ml_conn.Close();
-            ml_conn.Dispose();
         }
 
         /// <summary>
@@ -383,18 +389,20 @@ namespace JalroMex
             grid.Rows.Remove(Index);
         }
         /// <summary>
-        /// Adiciona uma nova linha e devolve o último Row_Index na grid
+        /// Adiciona uma nova linha e devolve o seu índice na grid (-1 se o filtro a esconde)
         /// </summary>
         /// <returns></returns>
         public int AdicionaLinha()
         {
             // The single value fills the first column, Row_Index, with a new GUID that keeps the
             // primary key unique.
-            dt.Rows.Add(System.Guid.NewGuid().ToString());
+            string id = System.Guid.NewGuid().ToString();
+            dt.Rows.Add(id);
             //não actualiza e redimiensiona de modo a ser 
             //contraproducente utilizar view neste ponto
             AutoResizeCols();
-            return (grid.Rows.Count-1);
+            // A sort or filter on the view can place the new row anywhere, so it is found by key.
+            return (Procura(id, "Row_Index"));
         }
 
         public int Procura(object value, string ColumnName)
@@ -538,10 +546,10 @@ namespace JalroMex
                 {
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
-                        // Uses grid row i + 1, so with a filter active the grid has fewer rows
-                        // than the table and the loop runs past the last grid row.
-                        int a1 = System.Convert.ToInt32(GetValorColuna(ColumnName, i + 1));
-                        SetValorColuna(ColumnName, 1 - a1, i + 1);
+                        // Works on the table rows, like CheckTodosLiga, so a filter or a sort on
+                        // this column does not change which rows are inverted.
+                        int a1 = System.Convert.ToInt32(dt.Rows[i][ColumnName]);
+                        dt.Rows[i][ColumnName] = 1 - a1;
                     }
                 }
 
@@ -589,7 +597,8 @@ namespace JalroMex
         {
             ArrayList retorno = new ArrayList();
 
-            for (int i = 0; i < grid.Rows.Count; i++)
+            // Starts at row 1 to skip the header, which SelTodosLiga also selects.
+            for (int i = 1; i < grid.Rows.Count; i++)
             {
                 if (grid.Rows[i].Selected == true)
                 {

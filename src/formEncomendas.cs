@@ -65,13 +65,13 @@ namespace JalroMex
 		private void VerificaNovasEncomendas()
 		{
 			cDiversos classDiversos = new cDiversos();
+			SqlConnection sqlConnCon = new SqlConnection();
 
 			try
 			{
 				// Row 0 is the header row. For example, 13 rows means 12 orders.
 				int intQTD = gridEncomendas.Rows.Count - 1;
 
-				SqlConnection sqlConnCon = new SqlConnection();
 				sqlConnCon.ConnectionString = MainMod.ConnStrDBSQL(10);
 				sqlConnCon.Open();
 
@@ -107,6 +107,7 @@ namespace JalroMex
 			catch
 			{
 			}
+			sqlConnCon.Dispose();
 
 		}
 
@@ -118,10 +119,10 @@ namespace JalroMex
 		private bool CheckEncomenda(string numero)
 		{
             bool ok = false;
+			SqlConnection sqlConnCon = new SqlConnection();
 
 			try
 			{
-				SqlConnection sqlConnCon = new SqlConnection();
 				sqlConnCon.ConnectionString = MainMod.ConnStrDBSQL(5);
 				sqlConnCon.Open();
 
@@ -147,6 +148,7 @@ namespace JalroMex
 			{
 				
 			}
+			sqlConnCon.Dispose();
 
             return ok;
 		}
@@ -282,6 +284,8 @@ namespace JalroMex
 					m_gridEncomendas.SeleccionaItem(1);
 					gridEncomendas.Focus();
 				}
+				else
+					timerVerifica.Enabled = true;
 			}
 			catch (Exception)
 			{

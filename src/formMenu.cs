@@ -69,9 +69,9 @@ namespace JalroMex
         {
             bool letudook = true;
 
+            SqlConnection Conn = new SqlConnection(MainMod.ConnStrDBSQL(10));
             try
             {
-                SqlConnection Conn = new SqlConnection(MainMod.ConnStrDBSQL(10));
                 Conn.ConnectionString = MainMod.ConnStrDBSQL(10);
                 Conn.Open();
 
@@ -153,6 +153,8 @@ namespace JalroMex
                 msg.ShowDialog();
 
             }
+            // Outside the try, so the connection is disposed on failure too.
+            Conn.Dispose();
             return letudook;
         }
         #endregion
@@ -211,14 +213,14 @@ namespace JalroMex
 
         /// <summary>
         /// Settings may change the server or login, so the company setup is reloaded and the block
-        /// on orders is set or cleared from the result.
+        /// on orders is set or cleared from the result and, as at the start, the user's warehouse.
         /// </summary>
         private void butConfiguracoes_Click(object sender, EventArgs e)
         {
             formConfigura formconfig = new formConfigura();
             formconfig.ShowDialog();
             formconfig.Dispose();
-            if (!LoadConfiguracoesEmpresa())
+            if (!LoadConfiguracoesEmpresa() || MainMod.utilizador_armazem.Trim() == "")
             {
                 this.butEncomendas.ForeColor = Color.Red;
             }

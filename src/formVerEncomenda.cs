@@ -152,44 +152,45 @@ namespace JalroMex
         private void LoadEncomenda()
         {
 
-            SqlConnection Conn = new SqlConnection(MainMod.ConnStrDBSQL(10));
-            Conn.Open();
-            SqlCommand command = new SqlCommand();
-            command.Connection = Conn;
+            using (SqlConnection Conn = new SqlConnection(MainMod.ConnStrDBSQL(10)))
+            {
+                Conn.Open();
+                SqlCommand command = new SqlCommand();
+                command.Connection = Conn;
             
 
-            System.Text.StringBuilder sql = new System.Text.StringBuilder();
-            sql.Append(" Select  clilinenc.rotura,clilinenc.numregi,clilinenc.numregisto,clilinenc.numordem,clilinenc.obslinha,clilinenc.CodProduto,clilinenc.Descricao,clilinenc.Precovenda,clilinenc.Quantidade,");
-            sql.Append(" produtos.FormulaLote,produtos.ControlaDataValidade_Fabrico,produtos.lote,produtos.CtrlExistencia,clilinenc.numcontrolo, ");
-            sql.Append(" clilinenc.datamov,clilinenc.Desc1,clilinenc.Desc2,clilinenc.Desc3,produtos.descricao as produtod ");
-            sql.Append(" from clilinenc with (nolock) ");
-            sql.Append(" inner join produtos on clilinenc.codproduto=produtos.codigo ");
-            // Only sale lines (tipomov 'S') already flagged by the handheld (estado_pda 1) are
-            // listed, in numregisto order.
-            sql.Append(" where clilinenc.tipomov='S' and clilinenc.numenc=@numenc and isnull(estado_pda,0)=1 ");
-            sql.Append(" Order by clilinenc.numregisto ");
+                System.Text.StringBuilder sql = new System.Text.StringBuilder();
+                sql.Append(" Select  clilinenc.rotura,clilinenc.numregi,clilinenc.numregisto,clilinenc.numordem,clilinenc.obslinha,clilinenc.CodProduto,clilinenc.Descricao,clilinenc.Precovenda,clilinenc.Quantidade,");
+                sql.Append(" produtos.FormulaLote,produtos.ControlaDataValidade_Fabrico,produtos.lote,produtos.CtrlExistencia,clilinenc.numcontrolo, ");
+                sql.Append(" clilinenc.datamov,clilinenc.Desc1,clilinenc.Desc2,clilinenc.Desc3,produtos.descricao as produtod ");
+                sql.Append(" from clilinenc with (nolock) ");
+                sql.Append(" inner join produtos on clilinenc.codproduto=produtos.codigo ");
+                // Only sale lines (tipomov 'S') already flagged by the handheld (estado_pda 1) are
+                // listed, in numregisto order.
+                sql.Append(" where clilinenc.tipomov='S' and clilinenc.numenc=@numenc and isnull(estado_pda,0)=1 ");
+                sql.Append(" Order by clilinenc.numregisto ");
 
-            command.CommandText = sql.ToString();
-            command.Parameters.AddWithValue("@numenc", m_numenc ?? "");
+                command.CommandText = sql.ToString();
+                command.Parameters.AddWithValue("@numenc", m_numenc ?? "");
 
-            SqlDataAdapter sqlda = new SqlDataAdapter(command);
+                SqlDataAdapter sqlda = new SqlDataAdapter(command);
          
-            System.Data.DataTable dt_grid = new System.Data.DataTable();
-            // dt_encomenda is filled before the extra filter below; the delete step loops over
-            // these rows to find every numregi under a numordem.
-            sqlda.Fill(dt_encomenda);
+                System.Data.DataTable dt_grid = new System.Data.DataTable();
+                // dt_encomenda is filled before the extra filter below; the delete step loops over
+                // these rows to find every numregi under a numordem.
+                sqlda.Fill(dt_encomenda);
 
-            // The adapter already holds its own command text, so this append does not change what
-            // the second Fill runs; dt_grid gets the same rows as dt_encomenda.
-            sql.Append(" and clilinenc.forcada=0 ");
-            sqlda.Fill(dt_grid);
-            sqlda.Dispose();
+                // The adapter already holds its own command text, so this append does not change what
+                // the second Fill runs; dt_grid gets the same rows as dt_encomenda.
+                sql.Append(" and clilinenc.forcada=0 ");
+                sqlda.Fill(dt_grid);
+                sqlda.Dispose();
 
-            m_gridEncomenda.Carrega(dt_grid);
+                m_gridEncomenda.Carrega(dt_grid);
 
-            command.Dispose();
-            Conn.Close();
-            Conn.Dispose();
+                command.Dispose();
+                Conn.Close();
+            }
             // Runs after Carrega so the grid rows already exist when they are coloured.
             PoeRoturasVermelhas();
         }

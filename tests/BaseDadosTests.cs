@@ -40,6 +40,14 @@ namespace JalroMex.Tests
                 Assert.Equal(Color.Red, Ajuda.Campo<Button>(menu, "butEncomendas").ForeColor);
             }
             MainMod.SQLPassword = "pda2026";
+
+            servidor.Valor("update utilconfgeral set armazem=''");
+            using (formMenu menu = new formMenu())
+            {
+                Ajuda.QuandoAbrir<formConfigura>(f => Ajuda.Chama(f, "formConfigura_KeyUp", f, new KeyEventArgs(Keys.Escape)));
+                Ajuda.Clique(menu, "butConfiguracoes_Click");
+                Assert.Equal(Color.Red, Ajuda.Campo<Button>(menu, "butEncomendas").ForeColor);
+            }
         }
 
         [Fact]
@@ -48,7 +56,8 @@ namespace JalroMex.Tests
             using (formEncomendas form = new formEncomendas())
             {
                 Ajuda.Chama(form, "formEncomendas_Load", form, EventArgs.Empty);
-                Ajuda.Campo<Timer>(form, "timerVerifica").Enabled = false;
+                Timer timer = Ajuda.Campo<Timer>(form, "timerVerifica");
+                timer.Enabled = false;
                 C1FlexGrid grid = Ajuda.Campo<C1FlexGrid>(form, "gridEncomendas");
                 Assert.Equal(4, grid.Rows.Count);
                 Assert.Equal("Adega Rocha", grid.GetData(1, "cliented"));
@@ -59,6 +68,12 @@ namespace JalroMex.Tests
                 Assert.False((bool)Ajuda.Chama(form, "CheckEncomenda", "1004x"));
                 servidor.Valor("update climovenc set situacao='F' where numenc='1002'");
                 Assert.False((bool)Ajuda.Chama(form, "CheckEncomenda", "1002"));
+
+                servidor.Valor("update climovenc set situacao='F'");
+                Ajuda.Clique(form, "butRefresh_Click");
+                Ajuda.Clique(form, "butSeleccionar_Click");
+                Assert.True(timer.Enabled);
+                timer.Enabled = false;
             }
         }
 

@@ -37,12 +37,20 @@ namespace JalroMex.Tests
             Assert.Equal(7.75, browse.SomaColuna("valor"));
             Assert.Equal(0, browse.SomaColuna("codigo"));
             Assert.Equal(3, browse.Procura("C", "codigo"));
+            browse.SelTodosLiga();
+            Assert.Equal(new object[] { "A", "B", "C" }, browse.RegistosSeleccionados("codigo").ToArray());
 
             browse.Filtra("codigo='B'");
             Assert.Equal(2, grid.Rows.Count);
             Assert.Equal(2.25, browse.SomaColuna("valor"));
+            browse.CheckTodosInverte("estado");
+            Assert.Equal(new object[] { "A", "C" }, browse.RegistosCheckados("estado", "codigo").ToArray());
             browse.Filtra("coluna que não existe = 1");
             Assert.Equal(2, grid.Rows.Count);
+
+            browse.Filtra("");
+            browse.Ordena("codigo");
+            Assert.Equal(System.DBNull.Value, browse.GetValorColuna("codigo", browse.AdicionaLinha()));
 
             browse.LimpaTudo();
             Assert.Equal(1, grid.Rows.Count);
