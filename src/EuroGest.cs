@@ -46,67 +46,67 @@ namespace JalroMex
             {
                 if (rsClientes.Read())
                 {
-                    object vlrArrendonda;
+                    object vlrArredonda;
                     object vlrTipoArredonda;
 
                     // If intTipoArredonda matches none of the branches, rounding runs with 0 places
                     // and mode 0. That falls into ArredondaVal's default branch, which truncates.
-                    vlrArrendonda = 0;
+                    vlrArredonda = 0;
                     vlrTipoArredonda = 0;
 
                     if (intTipoArredonda == TipoArredondamento.Valor_Iliquido)
                     {
-                        vlrArrendonda = rsClientes["decvalor"];
+                        vlrArredonda = rsClientes["decvalor"];
                         vlrTipoArredonda = rsClientes["arrevalor"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.Valor_Desconto)
                     {
-                        vlrArrendonda = rsClientes["decdesc"];
+                        vlrArredonda = rsClientes["decdesc"];
                         vlrTipoArredonda = rsClientes["arredesc"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.Valor_IVA)
                     {
-                        vlrArrendonda = rsClientes["deciva"];
+                        vlrArredonda = rsClientes["deciva"];
                         vlrTipoArredonda = rsClientes["arreiva"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.ValorProdutos_Iliquido)
                     {
-                        vlrArrendonda = rsClientes["decmerlin"];
+                        vlrArredonda = rsClientes["decmerlin"];
                         vlrTipoArredonda = rsClientes["arremerlin"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.ValorProdutos_Desconto)
                     {
-                        vlrArrendonda = rsClientes["decdesclin"];
+                        vlrArredonda = rsClientes["decdesclin"];
                         vlrTipoArredonda = rsClientes["arredesclin"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.ValorProdutos_IVA)
                     {
-                        vlrArrendonda = rsClientes["decivalin"];
+                        vlrArredonda = rsClientes["decivalin"];
                         vlrTipoArredonda = rsClientes["arreivalin"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.Total_Iliquido)
                     {
-                        vlrArrendonda = rsClientes["decmergeral"];
+                        vlrArredonda = rsClientes["decmergeral"];
                         vlrTipoArredonda = rsClientes["arremergeral"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.Total_Desconto)
                     {
-                        vlrArrendonda = rsClientes["decdescgeral"];
+                        vlrArredonda = rsClientes["decdescgeral"];
                         vlrTipoArredonda = rsClientes["arredescgeral"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.Total_IVA)
                     {
-                        vlrArrendonda = rsClientes["decivageral"];
+                        vlrArredonda = rsClientes["decivageral"];
                         vlrTipoArredonda = rsClientes["arreivageral"];
                     }
                     else if (intTipoArredonda == TipoArredondamento.Total_Total)
                     {
-                        vlrArrendonda = rsClientes["dectotalgeral"];
+                        vlrArredonda = rsClientes["dectotalgeral"];
                         vlrTipoArredonda = rsClientes["arretotalgeral"];
                     }
 
 
-                    int intCasasDec = cDiversos.drint(vlrArrendonda);
+                    int intCasasDec = cDiversos.drint(vlrArredonda);
                     // The customer's setting can lower the decimal places but can never go above
                     // MainMod.DecimaisGeral.
                     if (intCasasDec > MainMod.DecimaisGeral)
@@ -134,10 +134,7 @@ namespace JalroMex
         /// </summary>
         private string Right_String(string str, int comp)
         {
-            //Do the counting from the end
-            string inverseStr = "";
-            inverseStr = str.Substring(str.Length - comp);
-            return inverseStr;
+            return str.Substring(str.Length - comp);
         }
 
 
@@ -145,7 +142,7 @@ namespace JalroMex
         /// <summary>
         /// Rounds curVal to CasasDec decimal places by slicing its text form. Tipo selects the
         /// mode: 1 rounds to nearest, 2 truncates, 3 rounds up, 4 returns the value untouched, and
-        /// anything else truncates like 2. For 12.3456 at 2 places: strNomeDoc is "12", i is 4,
+        /// anything else truncates like 2. For 12.3456 at 2 places: strParteInteira is "12", i is 4,
         /// strParte2 is "3456", curResParte2 is 34 and curCasasDec is 56. Mode 1 gives 12.35, mode
         /// 2 gives 12.34 and mode 3 gives 12.35.
         /// </summary>
@@ -156,7 +153,7 @@ namespace JalroMex
             int i = 0;
             double curCasasDec = 0;
             double curResParte2 = 0;
-            string strNomeDoc = "";
+            string strParteInteira = "";
             string strValCompleto = "";
 
 
@@ -176,13 +173,13 @@ namespace JalroMex
                 return -ArredondaVal(-curVal, CasasDec, Tipo);
             }
 
-            strNomeDoc = Convert.ToString(Math.Floor(curVal)).Trim();
+            strParteInteira = Convert.ToString(Math.Floor(curVal)).Trim();
             strValCompleto = Convert.ToString(curVal).Trim();
 
             // i is the number of digits after the separator in the text form. This assumes the
             // separator is one character and that the integer part prints the same with and
             // without decimals. For a whole number such as 12, i is -1.
-            i = strValCompleto.Length - strNomeDoc.Length - 1;
+            i = strValCompleto.Length - strParteInteira.Length - 1;
 
             // Never asks for more places than the value has. This keeps the Substring calls below
             // inside the string.
@@ -200,7 +197,7 @@ namespace JalroMex
 
             // The decimals are taken from the text form of curVal itself, since the text of
             // curVal - Math.Floor(curVal) can carry binary noise such as 0.340999999999999.
-            string strDecimais = "0" + strValCompleto.Substring(strNomeDoc.Length);
+            string strDecimais = "0" + strValCompleto.Substring(strParteInteira.Length);
 
             strParte2 = strDecimais.Substring(2, i);
             // The leading "0" reads no kept digits, at 0 places, as 0.
@@ -209,9 +206,7 @@ namespace JalroMex
             // mode 3 has something to round up.
             curCasasDec = Convert.ToDouble(strParte2.Substring(intCasasDec, i - intCasasDec));
 
-            strParte1 = strNomeDoc;
-
-            string cons = curResParte2.ToString();
+            strParte1 = strParteInteira;
 
             if (intCasasDec > 0)
             {
@@ -319,7 +314,7 @@ namespace JalroMex
             SqlCmd.Parameters.Add("@produto", System.Data.SqlDbType.VarChar).Value = strProduto ?? "";
             SqlCmd.Parameters.Add("@armazem", System.Data.SqlDbType.VarChar).Value = strArmazem ?? "";
 
-            List<TabDescontosArray> Array = new List<TabDescontosArray>();
+            List<TabDescontosArray> Promocoes = new List<TabDescontosArray>();
 
 
             // With this setting on, an undated promotion is taken directly and the dated search is
@@ -332,11 +327,10 @@ namespace JalroMex
                 {
                     TabDescontosArray rowArray = new TabDescontosArray();
                     // para estes verifica se tem uma data valida ou em branco
-                    // para estes verifica se tem uma data valida ou em branco
-                    rowArray.zero = -1; // no de dias de validade
-                    rowArray.um = Convert.ToInt32(rs["NumRegisto"]);
+                    rowArray.dias = -1; // no de dias de validade
+                    rowArray.numRegisto = Convert.ToInt32(rs["NumRegisto"]);
                     rowArray.dois = int.MaxValue;
-                    Array.Add(rowArray);
+                    Promocoes.Add(rowArray);
                     bolTeveData = true;
                 }
                 rs.Close();
@@ -350,7 +344,7 @@ namespace JalroMex
                 {
 
                     //Flag, se tem um registo valido (com data)
-                    bool Boleu = false;
+                    bool bolValido = false;
                     // Dates are compared as strings, so DataInicial, DataFinal and strData must
                     // all use the same zero-padded year-first format for the ordering to hold.
                     if ((strData.CompareTo(rs["datainicial"].ToString().Trim()) >= 0))
@@ -362,33 +356,33 @@ namespace JalroMex
                             TimeSpan ts = Convert.ToDateTime(rs["datafinal"]) - Convert.ToDateTime(rs["datainicial"]);
 
                             TabDescontosArray rowArray = new TabDescontosArray();
-                            rowArray.zero = Convert.ToInt32(ts.TotalDays) + 1;
+                            rowArray.dias = Convert.ToInt32(ts.TotalDays) + 1;
                             rowArray.dois = int.MaxValue;
-                            rowArray.um = Convert.ToInt32(rs["NumRegisto"]);
+                            rowArray.numRegisto = Convert.ToInt32(rs["NumRegisto"]);
 
-                            Array.Add(rowArray);
+                            Promocoes.Add(rowArray);
 
-                            Boleu = true;
+                            bolValido = true;
                         }
                     }
 
                     //Se não foi marcado, é porque não é um desconto valido na epoca
-                    if (Boleu == false)
+                    if (bolValido == false)
                     {
                         //marca como registo valido para registos sem data
                         if (rs["datainicial"].ToString().Trim() == "" && rs["datafinal"].ToString().Trim() == "")
                         {
                             TabDescontosArray rowArray = new TabDescontosArray();
 
-                            rowArray.zero = -1;
+                            rowArray.dias = -1;
                             rowArray.dois = int.MaxValue;
-                            rowArray.um = Convert.ToInt32(rs["NumRegisto"]);
+                            rowArray.numRegisto = Convert.ToInt32(rs["NumRegisto"]);
                             
 
-                            Array.Add(rowArray);
+                            Promocoes.Add(rowArray);
 
                         }
-                        Boleu = true;
+                        bolValido = true;
                     }
                 }
                 rs.Close();
@@ -403,15 +397,15 @@ namespace JalroMex
             int min2 = int.MaxValue;
             int pw_RegistoEncontrado = 0;
 
-            foreach (TabDescontosArray t in Array)
+            foreach (TabDescontosArray t in Promocoes)
             {
-                if (t.zero != -1)
+                if (t.dias != -1)
                 {
-                    if ((t.zero > 0) && ((t.zero < min) || ((t.zero == min) && (t.um > pw_RegistoEncontrado))) && (t.dois <= min2))
+                    if ((t.dias > 0) && ((t.dias < min) || ((t.dias == min) && (t.numRegisto > pw_RegistoEncontrado))) && (t.dois <= min2))
                     {
-                        min = t.zero;
+                        min = t.dias;
                         min2 = t.dois;
-                        pw_RegistoEncontrado = t.um;
+                        pw_RegistoEncontrado = t.numRegisto;
                     }
                 }
                 else
@@ -420,7 +414,7 @@ namespace JalroMex
                     if (pw_RegistoEncontrado == 0)
                     {
                         // pode ter sido validar por outro, para não dar wrong data
-                        pw_RegistoEncontrado = t.um;
+                        pw_RegistoEncontrado = t.numRegisto;
                     }
 
                 }
@@ -493,141 +487,75 @@ namespace JalroMex
             {
             }
 
-             {
+            // At most one promotion row is processed, because every branch ends in break. The
+            // rsArt and rsCli lookups below are outside the try, so a missing product or
+            // customer row throws here instead of being ignored.
+            foreach (System.Data.DataRow rsRefTabDescontos in rsTabDescontos.Rows)
+            {
+                // Caso o preco exista activa a variavel Encontrou
+                // esta parte do codigo nao compara pois uma promoção de preco tem prioridade
+                // sobre uma de desconto, esta tem de ser actualizada para validar promocoes sobrepostas de desconto
+                // e tanto c desconto e  preco.
+                strDataPromo = string.Format("{0}/{1}", rsRefTabDescontos["DataInicial"], rsRefTabDescontos["datafinal"]);
 
-                // At most one promotion row is processed, because every branch ends in break. The
-                // rsArt and rsCli lookups below are outside the try, so a missing product or
-                // customer row throws here instead of being ignored.
-                foreach (System.Data.DataRow rsRefTabDescontos in rsTabDescontos.Rows)
+                // "P" is a price promotion. It uses a typed price if nonzero, otherwise the
+                // product price column 1-7 named by precopro. Any other precopro leaves the
+                // ordinary price in place with strEncontrou still "N".
+                if (rsRefTabDescontos["precodesc"].ToString().Trim() == "P")
                 {
-                    // Caso o preco exista activa a variavel Encontrou
-                    // esta parte do codigo nao compara pois uma promoção de preco tem prioridade
-                    // sobre uma de desconto, esta tem de ser actualizada para validar promocoes sobrepostas de desconto
-                    // e tanto c desconto e  preco.
-                    strDataPromo = string.Format("{0}/{1}", rsRefTabDescontos["DataInicial"], rsRefTabDescontos["datafinal"]);
+                    strPrecoValor = "P";
 
-                    // "P" is a price promotion. It uses a typed price if nonzero, otherwise the
-                    // product price column 1-7 named by precopro. Any other precopro leaves the
-                    // ordinary price in place with strEncontrou still "N".
-                    if (rsRefTabDescontos["precodesc"].ToString().Trim() == "P")
+                    // precodigit goes through Convert.ToInt32 here, which rounds it. So a
+                    // typed price below 0.5 counts as zero and falls through to precopro.
+                    if (Convert.ToInt32(rsRefTabDescontos["precodigit"]) != 0)
                     {
-                        strPrecoValor = "P";
-
-                        // precodigit goes through Convert.ToInt32 here, which rounds it. So a
-                        // typed price below 0.5 counts as zero and falls through to precopro.
-                        if (Convert.ToInt32(rsRefTabDescontos["precodigit"]) != 0)
-                        {
-                            curPreco = Convert.ToDouble(rsRefTabDescontos["precodigit"]);
-                            strEncontrou = "S";
-                            break;
-                        }
-                        else if (rsRefTabDescontos["precopro"].ToString().Trim() != "")
-                        {
-                            strPrecario = rsRefTabDescontos["precopro"].ToString();
-
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "1")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda1"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else if (rsRefTabDescontos["precopro"].ToString().Trim() == "2")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda2"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else if (rsRefTabDescontos["precopro"].ToString().Trim() == "3")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda3"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else if (rsRefTabDescontos["precopro"].ToString().Trim() == "4")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda4"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else if (rsRefTabDescontos["precopro"].ToString().Trim() == "5")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda5"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else if (rsRefTabDescontos["precopro"].ToString().Trim() == "6")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda6"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else if (rsRefTabDescontos["precopro"].ToString().Trim() == "7")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda7"]);
-                                strEncontrou = "S";
-                                break;
-                            }
-                            else
-                            {
-                                break;
-                            }
-
-                        }
-                        else
-                        {
-                            break;
-                        }
-
+                        curPreco = Convert.ToDouble(rsRefTabDescontos["precodigit"]);
+                        strEncontrou = "S";
+                        break;
                     }
-                    else if (rsRefTabDescontos["precodesc"].ToString().Trim() == "D")
+                    else if (rsRefTabDescontos["precopro"].ToString().Trim() != "")
                     {
-                        strPrecoValor = "D";
-                        curDesc1 = 0;
-                        curDesc2 = 0;
-                        curDesc3 = 0;
+                        strPrecario = rsRefTabDescontos["precopro"].ToString();
 
-                        // Typed discounts apply only when neither desccli nor descpro is filled
-                        // in. If desccli is filled, the customer's discount1-3 are used. If only
-                        // descpro is filled, the product's discount1-3 are used.
-                        if ((rsRefTabDescontos["desccli"].ToString().Trim() == "") && (rsRefTabDescontos["descpro"].ToString().Trim() == ""))
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "1")
                         {
-                            if ((rsRefTabDescontos["descpro"].ToString().Trim() == ""))
-                            {
-                                if (Convert.ToInt32(rsRefTabDescontos["desc1digit"]) != 0)
-                                {
-                                    curDesc1 = Convert.ToDouble(rsRefTabDescontos["desc1digit"]);
-                                    strEncontrou = "S";
-                                }
-
-                                if (Convert.ToInt32(rsRefTabDescontos["desc2digit"]) != 0)
-                                {
-                                    curDesc2 = Convert.ToDouble(rsRefTabDescontos["desc2digit"]);
-                                    strEncontrou = "S";
-                                }
-
-                                if (Convert.ToInt32(rsRefTabDescontos["desc3digit"]) != 0)
-                                {
-                                    curDesc3 = Convert.ToDouble(rsRefTabDescontos["desc3digit"]);
-                                    strEncontrou = "S";
-                                }
-                                break;
-                            }
-                            break;
-                        }
-                        else if (rsRefTabDescontos["desccli"].ToString().Trim() != "")
-                        {
-                            curDesc1 = Convert.ToDouble(rsCli.Rows[0]["desconto1"]);
-                            curDesc2 = Convert.ToDouble(rsCli.Rows[0]["desconto2"]);
-                            curDesc3 = Convert.ToDouble(rsCli.Rows[0]["desconto3"]);
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda1"]);
                             strEncontrou = "S";
                             break;
                         }
-                        else if (rsRefTabDescontos["descpro"].ToString().Trim() != "")
+                        else if (rsRefTabDescontos["precopro"].ToString().Trim() == "2")
                         {
-                            curDesc1 = Convert.ToDouble(rsArt.Rows[0]["desconto1"]);
-                            curDesc2 = Convert.ToDouble(rsArt.Rows[0]["desconto2"]);
-                            curDesc3 = Convert.ToDouble(rsArt.Rows[0]["desconto3"]);
-
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda2"]);
+                            strEncontrou = "S";
+                            break;
+                        }
+                        else if (rsRefTabDescontos["precopro"].ToString().Trim() == "3")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda3"]);
+                            strEncontrou = "S";
+                            break;
+                        }
+                        else if (rsRefTabDescontos["precopro"].ToString().Trim() == "4")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda4"]);
+                            strEncontrou = "S";
+                            break;
+                        }
+                        else if (rsRefTabDescontos["precopro"].ToString().Trim() == "5")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda5"]);
+                            strEncontrou = "S";
+                            break;
+                        }
+                        else if (rsRefTabDescontos["precopro"].ToString().Trim() == "6")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda6"]);
+                            strEncontrou = "S";
+                            break;
+                        }
+                        else if (rsRefTabDescontos["precopro"].ToString().Trim() == "7")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda7"]);
                             strEncontrou = "S";
                             break;
                         }
@@ -635,117 +563,180 @@ namespace JalroMex
                         {
                             break;
                         }
-                    }
-                    else if (rsRefTabDescontos["precodesc"].ToString().Trim() == "T")
-                    {
-                        // "T" sets both a price and discounts. Unlike "P", there is no break after
-                        // the price, so the discount part below always runs as well.
-                        strPrecoValor = "T";
-                        if (Convert.ToDouble(rsRefTabDescontos["precodigit"]) != 0)
-                        {
-                            curPreco = Convert.ToDouble(rsRefTabDescontos["precodigit"]);
-                            strEncontrou = "S";
-                        }
-                        else if (rsRefTabDescontos["precopro"].ToString().Trim() != "")
-                        {
-                            strPrecario = rsRefTabDescontos["precopro"].ToString();
 
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "1")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda1"]);
-                                strEncontrou = "S";
-                            }
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "2")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda2"]);
-                                strEncontrou = "S";
-                            }
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "3")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda3"]);
-                                strEncontrou = "S";
-                            }
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "4")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda4"]);
-                                strEncontrou = "S";
-                            }
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "5")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda5"]);
-                                strEncontrou = "S";
-                            }
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "6")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda6"]);
-                                strEncontrou = "S";
-                            }
-                            if (rsRefTabDescontos["precopro"].ToString().Trim() == "7")
-                            {
-                                curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda7"]);
-                                strEncontrou = "S";
-                            }
-                        }
-
-                        // caso a promoção seja de preco e de desconto e nao tenha encontrado preço na anterior
-                        curDesc1 = 0;
-                        curDesc2 = 0;
-                        curDesc3 = 0;
-
-
-                        // Preco na promocao com a fim de validar min maximo
-                        if (Convert.ToDouble(rsRefTabDescontos["desc1digit"]) != 0)
-                        {
-                            strEncontrou = "S";
-                            curDesc1 = Convert.ToDouble(rsRefTabDescontos["desc1digit"]);
-                        }
-
-                        if (Convert.ToDouble(rsRefTabDescontos["desc2digit"]) != 0)
-                        {
-                            strEncontrou = "S";
-                            curDesc2 = Convert.ToDouble(rsRefTabDescontos["desc2digit"]);
-                        }
-
-                        if (Convert.ToDouble(rsRefTabDescontos["desc3digit"]) != 0)
-                        {
-                            strEncontrou = "S";
-                            curDesc3 = Convert.ToDouble(rsRefTabDescontos["desc3digit"]);
-                        }
-
-
-                        if (rsRefTabDescontos["desccli"].ToString().Trim() != "")
-                        {
-                            curDesc1 = Convert.ToDouble(rsCli.Rows[0]["desconto1"]);
-                            curDesc2 = Convert.ToDouble(rsCli.Rows[0]["desconto2"]);
-                            curDesc3 = Convert.ToDouble(rsCli.Rows[0]["desconto3"]);
-                            strEncontrou = "S";
-                            break;
-                        }
-                        else if (rsRefTabDescontos["descpro"].ToString().Trim() != "")
-                        {
-                            curDesc1 = Convert.ToDouble(rsArt.Rows[0]["desconto1"]);
-                            curDesc2 = Convert.ToDouble(rsArt.Rows[0]["desconto2"]);
-                            curDesc3 = Convert.ToDouble(rsArt.Rows[0]["desconto3"]);
-
-                            strEncontrou = "S";
-                            break;
-                        }
-                        else
-                        {
-                            break;
-                        }
                     }
                     else
                     {
                         break;
                     }
 
+                }
+                else if (rsRefTabDescontos["precodesc"].ToString().Trim() == "D")
+                {
+                    strPrecoValor = "D";
+                    curDesc1 = 0;
+                    curDesc2 = 0;
+                    curDesc3 = 0;
 
+                    // Typed discounts apply only when neither desccli nor descpro is filled
+                    // in. If desccli is filled, the customer's discount1-3 are used. If only
+                    // descpro is filled, the product's discount1-3 are used.
+                    if ((rsRefTabDescontos["desccli"].ToString().Trim() == "") && (rsRefTabDescontos["descpro"].ToString().Trim() == ""))
+                    {
+                        if ((rsRefTabDescontos["descpro"].ToString().Trim() == ""))
+                        {
+                            if (Convert.ToInt32(rsRefTabDescontos["desc1digit"]) != 0)
+                            {
+                                curDesc1 = Convert.ToDouble(rsRefTabDescontos["desc1digit"]);
+                                strEncontrou = "S";
+                            }
+
+                            if (Convert.ToInt32(rsRefTabDescontos["desc2digit"]) != 0)
+                            {
+                                curDesc2 = Convert.ToDouble(rsRefTabDescontos["desc2digit"]);
+                                strEncontrou = "S";
+                            }
+
+                            if (Convert.ToInt32(rsRefTabDescontos["desc3digit"]) != 0)
+                            {
+                                curDesc3 = Convert.ToDouble(rsRefTabDescontos["desc3digit"]);
+                                strEncontrou = "S";
+                            }
+                            break;
+                        }
+                        break;
+                    }
+                    else if (rsRefTabDescontos["desccli"].ToString().Trim() != "")
+                    {
+                        curDesc1 = Convert.ToDouble(rsCli.Rows[0]["desconto1"]);
+                        curDesc2 = Convert.ToDouble(rsCli.Rows[0]["desconto2"]);
+                        curDesc3 = Convert.ToDouble(rsCli.Rows[0]["desconto3"]);
+                        strEncontrou = "S";
+                        break;
+                    }
+                    else if (rsRefTabDescontos["descpro"].ToString().Trim() != "")
+                    {
+                        curDesc1 = Convert.ToDouble(rsArt.Rows[0]["desconto1"]);
+                        curDesc2 = Convert.ToDouble(rsArt.Rows[0]["desconto2"]);
+                        curDesc3 = Convert.ToDouble(rsArt.Rows[0]["desconto3"]);
+
+                        strEncontrou = "S";
+                        break;
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+                else if (rsRefTabDescontos["precodesc"].ToString().Trim() == "T")
+                {
+                    // "T" sets both a price and discounts. Unlike "P", there is no break after
+                    // the price, so the discount part below always runs as well.
+                    strPrecoValor = "T";
+                    if (Convert.ToDouble(rsRefTabDescontos["precodigit"]) != 0)
+                    {
+                        curPreco = Convert.ToDouble(rsRefTabDescontos["precodigit"]);
+                        strEncontrou = "S";
+                    }
+                    else if (rsRefTabDescontos["precopro"].ToString().Trim() != "")
+                    {
+                        strPrecario = rsRefTabDescontos["precopro"].ToString();
+
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "1")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda1"]);
+                            strEncontrou = "S";
+                        }
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "2")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda2"]);
+                            strEncontrou = "S";
+                        }
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "3")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda3"]);
+                            strEncontrou = "S";
+                        }
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "4")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda4"]);
+                            strEncontrou = "S";
+                        }
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "5")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda5"]);
+                            strEncontrou = "S";
+                        }
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "6")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda6"]);
+                            strEncontrou = "S";
+                        }
+                        if (rsRefTabDescontos["precopro"].ToString().Trim() == "7")
+                        {
+                            curPreco = Convert.ToDouble(rsArt.Rows[0]["precovenda7"]);
+                            strEncontrou = "S";
+                        }
+                    }
+
+                    // caso a promoção seja de preco e de desconto e nao tenha encontrado preço na anterior
+                    curDesc1 = 0;
+                    curDesc2 = 0;
+                    curDesc3 = 0;
+
+
+                    // Preco na promocao com a fim de validar min maximo
+                    if (Convert.ToDouble(rsRefTabDescontos["desc1digit"]) != 0)
+                    {
+                        strEncontrou = "S";
+                        curDesc1 = Convert.ToDouble(rsRefTabDescontos["desc1digit"]);
+                    }
+
+                    if (Convert.ToDouble(rsRefTabDescontos["desc2digit"]) != 0)
+                    {
+                        strEncontrou = "S";
+                        curDesc2 = Convert.ToDouble(rsRefTabDescontos["desc2digit"]);
+                    }
+
+                    if (Convert.ToDouble(rsRefTabDescontos["desc3digit"]) != 0)
+                    {
+                        strEncontrou = "S";
+                        curDesc3 = Convert.ToDouble(rsRefTabDescontos["desc3digit"]);
+                    }
+
+
+                    if (rsRefTabDescontos["desccli"].ToString().Trim() != "")
+                    {
+                        curDesc1 = Convert.ToDouble(rsCli.Rows[0]["desconto1"]);
+                        curDesc2 = Convert.ToDouble(rsCli.Rows[0]["desconto2"]);
+                        curDesc3 = Convert.ToDouble(rsCli.Rows[0]["desconto3"]);
+                        strEncontrou = "S";
+                        break;
+                    }
+                    else if (rsRefTabDescontos["descpro"].ToString().Trim() != "")
+                    {
+                        curDesc1 = Convert.ToDouble(rsArt.Rows[0]["desconto1"]);
+                        curDesc2 = Convert.ToDouble(rsArt.Rows[0]["desconto2"]);
+                        curDesc3 = Convert.ToDouble(rsArt.Rows[0]["desconto3"]);
+
+                        strEncontrou = "S";
+                        break;
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+                else
+                {
+                    break;
                 }
 
-                rsArt.Dispose();
-                rsCli.Dispose();
+
             }
+
+            rsArt.Dispose();
+            rsCli.Dispose();
         } // procura desconto na tabela
 
         /// <summary>
@@ -753,14 +744,14 @@ namespace JalroMex
         /// warehouse. It also returns, through codigobonus, the bonus code that was used. The
         /// result is 0 when no bonus row or no tier applies.
         /// </summary>
-        public double GetBonus(SqlConnection conn, string strCliente, string strProduto, string strArmzem, string strPDataREF, double curQuantidade, ref string codigobonus)
+        public double GetBonus(SqlConnection conn, string strCliente, string strProduto, string strArmazem, string strPDataREF, double curQuantidade, ref string codigobonus)
         {
             double boBonus = 0;
             string Inicial = "";
             string Final = "";
             string Formula = "";
             string CodigoBonus = "";
-            double curDesconto = 0;
+            double Maximo = 0;
             double Minimo = 0;
             double Oferta = 0;
 
@@ -776,7 +767,7 @@ namespace JalroMex
             SqlCmd.CommandText = string.Format("Select * from Bonus  with (nolock) where Cliente=@cliente and Produto=@produto and Armazem=@armazem  {0} order by DataInicial,DataFinal", strData);
             SqlCmd.Parameters.Add("@cliente", System.Data.SqlDbType.VarChar).Value = strCliente ?? "";
             SqlCmd.Parameters.Add("@produto", System.Data.SqlDbType.VarChar).Value = strProduto ?? "";
-            SqlCmd.Parameters.Add("@armazem", System.Data.SqlDbType.VarChar).Value = strArmzem ?? "";
+            SqlCmd.Parameters.Add("@armazem", System.Data.SqlDbType.VarChar).Value = strArmazem ?? "";
             SqlCmd.Parameters.Add("@data", System.Data.SqlDbType.VarChar).Value = strPDataREF ?? "";
             rsBonus = SqlCmd.ExecuteReader();
             while (rsBonus.Read())
@@ -788,8 +779,6 @@ namespace JalroMex
                 // DataInicial) are read first.
                 if (datainicial == "" && datafinal == "")
                 {
-                    int pw_Registo = Convert.ToInt32(rsBonus["NumRegisto"]);
-
                     CodigoBonus = rsBonus["codigo"].ToString().Trim();
                     // FormulaPatamar is checked after FormulaAcumulativa, so a row with both set
                     // to "S" is treated as "P".
@@ -817,7 +806,6 @@ namespace JalroMex
                     {
                         if (datafinal.CompareTo(Final) <= 0)
                         {
-                            int pw_Registo = Convert.ToInt32(rsBonus["numregisto"]);
                             CodigoBonus = rsBonus["codigo"].ToString().Trim();
                             if (rsBonus["FormulaAcumulativa"].ToString().Trim() == "S")
                             {
@@ -845,15 +833,14 @@ namespace JalroMex
             while (rsBonus.Read())
             {
                 Minimo = cDiversos.drdouble(rsBonus["limiteminimo"]);
-                // curDesconto holds limitemaximo, not a discount.
-                curDesconto = cDiversos.drdouble(rsBonus["limitemaximo"]);
+                Maximo = cDiversos.drdouble(rsBonus["limitemaximo"]);
                 Oferta = cDiversos.drdouble(rsBonus["bonusquantidade"]);
                 if (Formula == "A")
                 {
                     // Cumulative mode gives one offer per full limitemaximo units. For example,
                     // quantity 25, limit 10 and offer 2 give Floor(2.5) = 2, and 2 * 2 = 4 units.
                     // A limitemaximo of 0 divides by zero and gives Infinity here.
-                    boBonus = Math.Floor((curQuantidade / Convert.ToDouble(curDesconto)));
+                    boBonus = Math.Floor(curQuantidade / Maximo);
                     boBonus = boBonus * Oferta;
                 }
                 else
@@ -862,9 +849,9 @@ namespace JalroMex
                     // limiteminimo and limitemaximo, both inclusive.
                     if ((curQuantidade >= Minimo))
                     {
-                        if (curQuantidade <= Convert.ToDouble(curDesconto))
+                        if (curQuantidade <= Maximo)
                         {
-                            boBonus = Convert.ToDouble(Oferta);
+                            boBonus = Oferta;
                         }
                     }
                 }
@@ -943,8 +930,7 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
             switch (cmd.CommandText.Trim().ToLower())
             {
                 case "saldoproduto":
-                    SqlParameter returnValue = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
                     cmd.Parameters.Add("@Armazem", System.Data.SqlDbType.VarChar, 3);
                     cmd.Parameters.Add("@Localizacao", System.Data.SqlDbType.VarChar, 5);
@@ -957,8 +943,7 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
                     cmd.Parameters.Add("@Tamanho", System.Data.SqlDbType.VarChar, 5);
                     cmd.Parameters.Add("@Comprimento", System.Data.SqlDbType.VarChar, 5);
                     cmd.Parameters.Add("@Fornece", System.Data.SqlDbType.VarChar, 10);
-                    SqlParameter resExistencia = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     cmd.Parameters["@Armazem"].Value = valorparameter(Armazem);
                     cmd.Parameters["@Localizacao"].Value = valorparameter(Localizacao);
@@ -974,58 +959,48 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
                     break;
 
                 case "saldoproduto_pro":
-                    SqlParameter returnValue1 = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue1.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
-                    SqlParameter resExistencia1 = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia1.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     break;
 
                 case "saldoproduto_prolote":
-                    SqlParameter returnValue2 = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue2.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
                     cmd.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 10);
-                    SqlParameter resExistencia2 = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia2.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     cmd.Parameters["@Lote"].Value = valorparameter(Lote);
                     break;
 
                 case "saldoproduto_proarm":
-                    SqlParameter returnValue3 = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue3.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
                     cmd.Parameters.Add("@Armazem", System.Data.SqlDbType.VarChar, 3);
-                    SqlParameter resExistencia3 = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia3.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     cmd.Parameters["@Armazem"].Value = valorparameter(Armazem);
                     break;
 
                 case "saldoproduto_proarmloc":
-                    SqlParameter returnValue4 = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue4.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
                     cmd.Parameters.Add("@Armazem", System.Data.SqlDbType.VarChar, 3);
                     cmd.Parameters.Add("@Localizacao", System.Data.SqlDbType.VarChar, 5);
-                    SqlParameter resExistencia4 = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia4.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     cmd.Parameters["@Armazem"].Value = valorparameter(Armazem);
                     cmd.Parameters["@Localizacao"].Value = valorparameter(Localizacao);
                     break;
 
                 case "saldoproduto_proarmloclote":
-                    SqlParameter returnValue5 = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue5.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
                     cmd.Parameters.Add("@Armazem", System.Data.SqlDbType.VarChar, 3);
                     cmd.Parameters.Add("@Localizacao", System.Data.SqlDbType.VarChar, 5);
                     cmd.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 10);
-                    SqlParameter resExistencia5 = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia5.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     cmd.Parameters["@Armazem"].Value = valorparameter(Armazem);
                     cmd.Parameters["@Localizacao"].Value = valorparameter(Localizacao);
@@ -1033,16 +1008,14 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
                     break;
 
                 case "saldoproduto_proarmloclote_dtfabricovalidade":
-                    SqlParameter returnValue6 = cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int);
-                    returnValue6.Direction = System.Data.ParameterDirection.ReturnValue;
+                    cmd.Parameters.Add("@RETURN_VALUE", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Produto", System.Data.SqlDbType.VarChar, 15);
                     cmd.Parameters.Add("@Armazem", System.Data.SqlDbType.VarChar, 3);
                     cmd.Parameters.Add("@Localizacao", System.Data.SqlDbType.VarChar, 5);
                     cmd.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 10);
                     cmd.Parameters.Add("@DataFabrico", System.Data.SqlDbType.VarChar, 10);
                     cmd.Parameters.Add("@DataValidade", System.Data.SqlDbType.VarChar, 10);
-                    SqlParameter resExistencia6 = cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int);
-                    resExistencia6.Direction = System.Data.ParameterDirection.InputOutput;
+                    cmd.Parameters.Add("@Existencia", System.Data.SqlDbType.Int).Direction = System.Data.ParameterDirection.InputOutput;
                     cmd.Parameters["@Produto"].Value = Produto;
                     cmd.Parameters["@Armazem"].Value = valorparameter(Armazem);
                     cmd.Parameters["@Localizacao"].Value = valorparameter(Localizacao);
@@ -1080,8 +1053,7 @@ string Modelo, string Cor, string Tamanho, string Comprimento, string Fornece, s
         /// </summary>
         private string valorparameter(string input)
         {
-            string caracterspesquisa;
-            caracterspesquisa = "%";
+            string caracterspesquisa = "%";
 
             if (input.Trim().Length != 0)
             {
@@ -1418,14 +1390,7 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
                 if (quantidade_rotura == 0)
                 {
                     cmd.CommandText = strSQL.ToString();
-                    try
-                    {
-                        cmd.ExecuteNonQuery();
-                    }
-                    catch (SqlException)
-                    {
-                        throw;
-                    }
+                    cmd.ExecuteNonQuery();
                 }
 
                 // The same command is reused for the order line, so the movement parameters are
@@ -1504,14 +1469,7 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
                 cmd.Parameters.Add("@utilizador", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_codigo;
                 cmd.Parameters.Add("@numcontrolo", System.Data.SqlDbType.VarChar, 8).Value = numcontrolo;
                 cmd.CommandText = strSQL.ToString();
-                try
-                {
-                    cmd.ExecuteNonQuery();
-                }
-                catch (SqlException)
-                {
-                    throw;
-                }
+                cmd.ExecuteNonQuery();
             }
             cmd.Dispose();
             conn.Close(); //close
@@ -1532,7 +1490,6 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
             SqlCmd.Connection = conn; SqlCmd.Transaction = trans;
 
             SqlCmd.CommandText = "Select numcontrolo from configenc with (updlock) ";
-            SqlCmd.ExecuteNonQuery();
             SqlDataReader rs = SqlCmd.ExecuteReader();
             cDiversos cDiversos = new cDiversos();
 
@@ -1584,31 +1541,18 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
         /// </summary>
         public bool ActivaLock(SqlConnection conn, string numencomenda)
         {
-            // this function will create the needed table for the sincronization
-            bool retorno = false;
-            string tablename = "##LockEncCli" + numencomenda;
-            if (CreateTable(conn, tablename))
-            {
-                retorno = true;
-            }
-
-            return retorno;
+            return CreateTable(conn, "##LockEncCli" + numencomenda);
         }
 
         private bool CreateTable(SqlConnection conn, string TableName)
         {
-            // in and out variables
-            string strSql;
-            SqlCommand sqlcmd;
-
             try
             {
                 // Any "]" in the name is doubled, so the name stays a single bracketed identifier.
-                strSql = @" create table [" + TableName.Replace("]", "]]") + "] ( NumRegisto bigint identity (1,1) not null " +
+                string strSql = @" create table [" + TableName.Replace("]", "]]") + "] ( NumRegisto bigint identity (1,1) not null " +
                     ",DataSys datetime default(getdate()))";
 
-                //execute the statement
-                sqlcmd = new SqlCommand(strSql, conn);
+                SqlCommand sqlcmd = new SqlCommand(strSql, conn);
                 sqlcmd.ExecuteNonQuery();
 
                 return true;

@@ -1,12 +1,13 @@
 namespace JalroMex
 {
 	/// <summary>
-	/// Holds three public integer fields and nothing else.
+	/// One candidate promotion for VerTabDescontos: its days of validity (-1 when undated), its
+	/// NumRegisto, and a second key that is always int.MaxValue.
 	/// </summary>
 	public class TabDescontosArray
     {
-        public int zero;
-        public int um;
+        public int dias;
+        public int numRegisto;
         public int dois;
 		public TabDescontosArray()
 		{
