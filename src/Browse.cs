@@ -62,18 +62,18 @@ namespace JalroMex
             grid.AllowMerging = C1.Win.C1FlexGrid.AllowMergingEnum.None;
             // All existing columns and rows are removed before binding, so the grid holds only the
             // columns defined through this class.
-            LimpaGrid0();
+            LimpaColunasELinhas();
             //
             //Structure do DataTable e da Grelha
             //
             //Coluna auxiliar para permitir a pesquisa de registos rapidamente
-            DataColumn iclTmpColumn = new DataColumn("Row_Index", typeof(string));
+            DataColumn colRowIndex = new DataColumn("Row_Index", typeof(string));
             // Row_Index is the primary key, so every row needs a unique value; AdicionaLinha and
             // Carrega fill it with a new GUID for that reason.
-            iclTmpColumn.Unique = true;
-            dt.Columns.Add(iclTmpColumn);
+            colRowIndex.Unique = true;
+            dt.Columns.Add(colRowIndex);
             DataColumn[] keys = new DataColumn[1];
-            keys[0] = iclTmpColumn;
+            keys[0] = colRowIndex;
             dt.PrimaryKey = keys;
             view = new DataView(dt);
             // The grid is bound to the view rather than the table, so Ordena and Filtra change
@@ -123,12 +123,12 @@ namespace JalroMex
                     // The stored key is the prefix, a "|" and the column name, for example prefix
                     // "F1" and column "Codigo" give "F1|Codigo"; ReadColsWidths strips them the
                     // same way.
-                    string chavez = string.Format("{0}|{1}", chave, col.Name);
+                    string chaveColuna = string.Format("{0}|{1}", chave, col.Name);
                     // The same command object is reused for each insert, so the previous parameters
                     // must be cleared before new ones are added.
                     ml_comm.Parameters.Clear();
                     ml_comm.CommandText = "INSERT INTO Settings (chave,intvalue) VALUES (@chave,@intvalue)";
-                    ml_comm.Parameters.Add(new SqlParameter("@chave", chavez));
+                    ml_comm.Parameters.Add(new SqlParameter("@chave", chaveColuna));
                     ml_comm.Parameters.Add(new SqlParameter("@intvalue", col.Width));
                     ml_comm.ExecuteNonQuery();
                 }
@@ -148,14 +148,14 @@ namespace JalroMex
                 System.Data.SqlClient.SqlDataReader ml_reader = ml_comm.ExecuteReader();
                 while (ml_reader.Read())
                 {
-                    string chavez = ml_reader["chave"].ToString();
+                    string chaveColuna = ml_reader["chave"].ToString();
                     try
                     {
                         int w = System.Convert.ToInt32(ml_reader["intvalue"]);
                         // Removes the prefix and the "|" to get back the column name; an unknown column
                         // or a non-numeric value throws and that setting is skipped by the empty catch.
-                        string nomex=chavez.Substring(chave.Length + 1);
-                        grid.Cols[nomex.Trim()].Width = w;
+                        string nomeColuna=chaveColuna.Substring(chave.Length + 1);
+                        grid.Cols[nomeColuna.Trim()].Width = w;
                     }
                     catch
                     {
@@ -211,11 +211,11 @@ namespace JalroMex
             int Comprimento, Type tipo, string Formato, bool autosize, bool visible, bool checkbox,
             string Lista,bool allowedit)
         {
-            DataColumn kk = new DataColumn();
-            kk.Caption = Caption;
-            kk.ColumnName = FieldName;
-            kk.DataType = tipo;
-            dt.Columns.Add(kk);
+            DataColumn coluna = new DataColumn();
+            coluna.Caption = Caption;
+            coluna.ColumnName = FieldName;
+            coluna.DataType = tipo;
+            dt.Columns.Add(coluna);
             // Rebinding makes the grid pick up the DataColumn just added, so grid.Cols[FieldName]
             // exists on the next lines.
             grid.DataSource = view;
@@ -274,10 +274,7 @@ namespace JalroMex
                 col.Style.ImageSpacing=50;
             }
             // The DataColumn stays in the table; only this local reference is released.
-            kk.Dispose();
-
-
-            col = null;
+            coluna.Dispose();
         }
 
         /// <summary>
@@ -336,7 +333,7 @@ namespace JalroMex
             for (int i = grid.Rows.Count - 1; i >= 1; i--)
                 grid.Rows.Remove(i);
         }
-        private void LimpaGrid0()
+        private void LimpaColunasELinhas()
         {
             for (int i = grid.Cols.Count - 1; i >= 0; i--)
                     grid.Cols.Remove(i);
@@ -345,7 +342,7 @@ namespace JalroMex
         }
         /// <summary>
         /// Devolve do valor da coluna (ColumnName) do Índice (Index)
-        /// Se Index = -1, usa a grid.Row, se for 0 ??? demo!
+        /// Se Index = -1, usa a grid.Row; a linha 0 é o cabeçalho
         /// </summary>
         /// <param name="ColumnName"></param>
         /// <param name="Index"></param>
@@ -357,12 +354,12 @@ namespace JalroMex
             if (Index == -1)
                 Index = grid.Row;
             string id = grid.GetData(Index, "Row_Index").ToString();
-            DataRow a1 = dt.Rows.Find(id);
-            return (a1[ColumnName]);
+            DataRow linha = dt.Rows.Find(id);
+            return (linha[ColumnName]);
         }
         /// <summary>
         /// Atribui valor (value) na coluna (ColumnName) do Índice (Index)
-        /// Se Index = -1, usa a grid.Row, se for 0 ??? demo!
+        /// Se Index = -1, usa a grid.Row; a linha 0 é o cabeçalho
         /// </summary>
         /// <param name="ColumnName"></param>
         /// <param name="value"></param>
@@ -372,12 +369,12 @@ namespace JalroMex
             if (Index == -1)
                 Index = grid.Row;
             string id = grid.GetData(Index, "Row_Index").ToString();
-            DataRow a1 = dt.Rows.Find(id);
-            a1[ColumnName] = value;
+            DataRow linha = dt.Rows.Find(id);
+            linha[ColumnName] = value;
         }
         /// <summary>
         /// Eliminar uma linha
-        /// Se Index = -1, usa a grid.Row, se for 0 ??? nãoi sei.
+        /// Se Index = -1, usa a grid.Row; a linha 0 é o cabeçalho
         /// </summary>
         /// <param name="Index"></param>
         public void EliminaLinha(int Index)
@@ -416,12 +413,9 @@ namespace JalroMex
         {
             dt.Clear();
 
-            // Create new DataRow objects and add to DataTable.
-            DataTable dt1 = new System.Data.DataTable();
-
             // The clone copies this table's columns, so only columns defined here are loaded and
             // extra source columns are ignored.
-            dt1 = dt.Clone();
+            DataTable dt1 = dt.Clone();
             for (int i = 0; i < table.Rows.Count; i++)
             {
                 DataRow row = dt1.Rows.Add(System.Guid.NewGuid().ToString());
@@ -548,8 +542,8 @@ namespace JalroMex
                     {
                         // Works on the table rows, like CheckTodosLiga, so a filter or a sort on
                         // this column does not change which rows are inverted.
-                        int a1 = System.Convert.ToInt32(dt.Rows[i][ColumnName]);
-                        dt.Rows[i][ColumnName] = 1 - a1;
+                        int valor = System.Convert.ToInt32(dt.Rows[i][ColumnName]);
+                        dt.Rows[i][ColumnName] = 1 - valor;
                     }
                 }
 
@@ -605,8 +599,8 @@ namespace JalroMex
                     // Row_Index is read from the grid row and looked up in the table, so the order
                     // follows the grid's sort, not the table.
                     string id = grid.GetData(i, "Row_Index").ToString();
-                    DataRow a1 = dt.Rows.Find(id);
-                    retorno.Add((a1[ColumnRet]));
+                    DataRow linha = dt.Rows.Find(id);
+                    retorno.Add((linha[ColumnRet]));
                 }
             }
 
@@ -623,11 +617,11 @@ namespace JalroMex
                 
                 for (int i = 1; i < grid.Rows.Count; i++)
                 {
-                    object a1 = GetValorColuna(ColumnName,i);
+                    object valor = GetValorColuna(ColumnName,i);
                     // Empty cells (DBNull, whose text is empty) are skipped so the cast to double
                     // does not fail.
-                    if (a1.ToString().Length > 0)
-                        retorno = retorno + (double)a1;
+                    if (valor.ToString().Length > 0)
+                        retorno = retorno + (double)valor;
                 }
             }
             return (retorno);
