@@ -2,8 +2,6 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 using System.Windows.Forms;
-using JalroMex;
-
 
 namespace JalroMex
 {
@@ -53,26 +51,24 @@ namespace JalroMex
         internal static formWait fwait = new formWait();
         internal static System.Windows.Forms.Form formActiva;
         //
-        // Variáveis Chave para Cifrar Encriptação triedes
+        // Variáveis Chave para Cifrar Encriptação TripleDES
         //
         internal static byte[] k = { 0x3B, 0x91, 0x5E, 0x07, 0xC4, 0x28, 0xAF, 0x63, 0x12, 0xD9, 0x7A, 0xE5, 0x40, 0x86, 0x1F, 0xB2, 0x6C, 0x35, 0xF8, 0x0D, 0x94, 0x57, 0xEA, 0x21 };
         internal static byte[] iv = { 0x8E, 0x14, 0x73, 0xC9, 0x2A, 0xD6, 0x5B, 0x30 };
 
-     
-            internal static bool existeconfig = false;
-            internal static int NumRegistoActivo = 0;
-            internal static string NomeEmpresa = "";
-            internal static string SQLServer = "";
-            internal static string SQLLogin = "";
-            internal static string SQLPassword = "";
-            internal static string SQLDatabase = "";
+        internal static bool existeconfig = false;
+        internal static int NumRegistoActivo = 0;
+        internal static string NomeEmpresa = "";
+        internal static string SQLServer = "";
+        internal static string SQLLogin = "";
+        internal static string SQLPassword = "";
+        internal static string SQLDatabase = "";
 
-            internal static int DecimaisGeral = 0;
-            internal static int DecimaisPreco = 0;
-            internal static int DecimaisQuantidade = 0;
-            internal static string FormatDecimaisPreco = "";
-            internal static string FormatDecimaisQuantidade = "";
-     
+        internal static int DecimaisGeral = 0;
+        internal static int DecimaisPreco = 0;
+        internal static int DecimaisQuantidade = 0;
+        internal static string FormatDecimaisPreco = "";
+        internal static string FormatDecimaisQuantidade = "";
 
         //    Variaveis utilizador
         internal static string utilizador_armazem = "";
@@ -86,7 +82,7 @@ namespace JalroMex
         internal static string cambio = "";
         internal static double valcambio = 0;
 
-      //   Variaveis Tipo Movimento
+        //   Variaveis Tipo Movimento
         internal static string Tipo_AfectaStk = "";
         internal static string Tipo_AfectaCli = "";
 
@@ -101,13 +97,9 @@ namespace JalroMex
 
         internal static bool formActivada = false;
 
-
-      
-
-
         internal static string ConnStrDBSQL(int timeout)
         {
-            return ConnStrDBSQL0(timeout);
+            return string.Format("Data Source={0};Initial Catalog={1};User ID={2};password={3};Connect Timeout={4}",SQLServer,SQLDatabase,SQLLogin,SQLPassword, timeout);
         }
 
         /// <summary>
@@ -115,21 +107,12 @@ namespace JalroMex
         /// </summary>
         internal static string ConnStrDBSQL()
         {
-            return ConnStrDBSQL0(5);
-        }
-        private static string ConnStrDBSQL0(int timeout)
-        {
-            string ConnStr = "";
-
-            ConnStr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};password={3};Connect Timeout={4}",SQLServer,SQLDatabase,SQLLogin,SQLPassword, timeout);
-            return ConnStr;
+            return ConnStrDBSQL(5);
         }
 
         public static string ConnStrDBSQLMSDB(int timeout)
         {
-            string ConnStr = "";
-            ConnStr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};password={3};Connect Timeout={4}", SQLServer,"MSDB", SQLLogin, SQLPassword, timeout);
-            return ConnStr;
+            return string.Format("Data Source={0};Initial Catalog={1};User ID={2};password={3};Connect Timeout={4}", SQLServer,"MSDB", SQLLogin, SQLPassword, timeout);
         }
     }
 }

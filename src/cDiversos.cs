@@ -94,16 +94,12 @@ namespace JalroMex
         public string CurrToSQL(double value)
         {
             string valor = value.ToString();
-            string valor2 = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+            string sepDecimal = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
 
             System.Text.StringBuilder strNewValue = new System.Text.StringBuilder();
 
-            char chrChar;
-
-            foreach (char chrTmpChar in valor)
+            foreach (char chrChar in valor)
             {
-                chrChar = chrTmpChar;
-
                 try
                 {
                     int.Parse(chrChar.ToString());
@@ -117,7 +113,7 @@ namespace JalroMex
                     }
                     else
                     {
-                        if (chrChar.ToString() == valor2)
+                        if (chrChar.ToString() == sepDecimal)
                             strNewValue.Append(".");
                     }
                 }
@@ -137,16 +133,12 @@ namespace JalroMex
 
             string valor = value.Trim();
 
-            string valor2 = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+            string sepDecimal = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
 
             System.Text.StringBuilder strNewValue = new System.Text.StringBuilder();
 
-            char chrChar;
-
-            foreach (char chrTmpChar in valor)
+            foreach (char chrChar in valor)
             {
-                chrChar = chrTmpChar;
-
                 try
                 {
                     int.Parse(chrChar.ToString());
@@ -161,7 +153,7 @@ namespace JalroMex
                     else
                     {
                         if (chrChar.ToString() == ".")
-                            strNewValue.Append(valor2);
+                            strNewValue.Append(sepDecimal);
                     }
                 }
             }
@@ -199,9 +191,7 @@ namespace JalroMex
         /// </summary>
         public string CriaFormatDecimais(int decimais)
         {
-            string decimais2 = new String('0', decimais);
-            return string.Format("#,###,###,##0.{0}", decimais2);
-
+            return string.Format("#,###,###,##0.{0}", new String('0', decimais));
         }
     }
 

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using System.Text;
-
-// Load/save directory
-
-// Designer
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -52,14 +48,12 @@ namespace JalroMex
         public static List<struct_Lista> ListaToList(string Lista )
         {
             List<struct_Lista> listOut = new List<struct_Lista>();
-            string texta;
             struct_Lista lstAux ;
             string[] SubStrings;
             string[] subStr ;
             int i;
             
-            texta = Lista;
-            SubStrings = texta.Split(';');
+            SubStrings = Lista.Split(';');
             for (i = 0; i <= SubStrings.GetLength(0) - 1; i++)
             {
                 if (SubStrings.Length > 0)
@@ -89,12 +83,10 @@ namespace JalroMex
         {
             
             System.Collections.Specialized.ListDictionary listOut = new System.Collections.Specialized.ListDictionary();
-            string texta;
             string[] SubStrings;
             string[] subStr ;
             int i;
-            texta = Lista;
-            SubStrings = texta.Split(';');
+            SubStrings = Lista.Split(';');
             for (i = 0; i <= SubStrings.GetLength(0) - 1; i++)
             {
                 if (SubStrings.Length > 0)
@@ -130,12 +122,7 @@ namespace JalroMex
             string[] dezenas = new string[9];
             string[] centenas = new string[9];
             string[] dez_singular = new string[10];
-            System.Text.StringBuilder txt = new System.Text.StringBuilder();
-            txt.Append("");
             System.Text.StringBuilder componente = new System.Text.StringBuilder();
-            componente.Append("");
-            System.Text.StringBuilder separador = new System.Text.StringBuilder("");
-            separador.Append("");
 
             int blanco = 0;
             string inteiro = "";
@@ -265,8 +252,6 @@ namespace JalroMex
                 inteiro = inteiro + " ";
             }
             inteiro = inteiro + rem;
-            // 
-            texto = inteiro;
             blanco = 0;
             // Each position is read by its place: 0, 3 and 6 are hundreds; 1, 4, 7 and 10 tens; 2,
             // 5, 8 and 11 units. A digit that sets blanco suppresses the joining word after it.
@@ -437,8 +422,7 @@ namespace JalroMex
                 }
             }
 
-            texto = componente.ToString();
-            return texto;
+            return componente.ToString();
         }
 
         #endregion
