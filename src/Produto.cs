@@ -1,8 +1,6 @@
 using System;
 using System.Text;
 using System.Data.SqlClient;
-using C1.Win.C1FlexGrid;
-using System.Windows.Forms;
 
 namespace JalroMex
 {
@@ -217,7 +215,7 @@ namespace JalroMex
         /// </summary>
         public bool CarregaProduto(SqlConnection conn, string codigo)
         {
-            bool i = true;
+            bool encontrou = true;
             System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand();
             cmd.Connection = conn;
             System.Text.StringBuilder sqlstr = new System.Text.StringBuilder();
@@ -243,37 +241,37 @@ namespace JalroMex
                 // ignored.
                 if (dr.Read())
                 {
-                    cDiversos db = new cDiversos();
+                    cDiversos d = new cDiversos();
                     // Text columns use ToString, so a NULL column becomes an empty string, never null.
                     m_Codigo = dr["codigo"].ToString();
                     m_Descricao = dr["descricao"].ToString();
                     // Numeric columns go through cDiversos helpers instead of direct casts, so
                     // nullable columns are converted without a cast on DBNull.
-                    m_PMCusto = db.drdouble(dr["precomediocusto"]);
-                    m_UPCompra = db.drdouble(dr["ultprecocompra"]);
-                    m_UPCusto = db.drdouble(dr["ultprecocusto"]);
+                    m_PMCusto = d.drdouble(dr["precomediocusto"]);
+                    m_UPCompra = d.drdouble(dr["ultprecocompra"]);
+                    m_UPCusto = d.drdouble(dr["ultprecocusto"]);
                     m_Fornecedor = dr["ForneceExterno"].ToString();
                     m_Medic = dr["medic"].ToString();
-                    m_ProdutoLote = db.drint(dr["lote"]);
+                    m_ProdutoLote = d.drint(dr["lote"]);
                     m_ControlaExistencia = dr["CtrlExistencia"].ToString();
-                    m_IvaTaxaCompra = db.drdouble(dr["ivataxacompra"]);
-                    m_IvaTaxaVenda = db.drdouble(dr["ivataxavenda"]);
+                    m_IvaTaxaCompra = d.drdouble(dr["ivataxacompra"]);
+                    m_IvaTaxaVenda = d.drdouble(dr["ivataxavenda"]);
                     m_IvaTabVenda = dr["Ivatabvenda"].ToString();
                     m_IvaTabCompra = dr["IvatabCompra"].ToString();
                     // Comes from Tabiva for the sales table only; it is not looked up for
                     // IvaTabCompra.
-                    m_IvaIncluido = db.drint(dr["incluido"]);
+                    m_IvaIncluido = d.drint(dr["incluido"]);
                     m_UnidadeVenda = dr["unidadevenda"].ToString();
                     m_Vendedor = dr["VendedorHabitual"].ToString();
                 }
-                else { i = false; };
+                else { encontrou = false; }
             }
             finally
             {
                 dr.Close();
                 cmd.Dispose();
             }
-            return i;
+            return encontrou;
         }
     }
 }
