@@ -264,13 +264,13 @@ namespace JalroMex
 						return;
 					}
 				
-					formEncomendasIns formEncom1 = new formEncomendasIns(numenc, cliente, numregisto);
+					formEncomendasIns frmEncomenda = new formEncomendasIns(numenc, cliente, numregisto);
 				
-					if (formEncom1.ActivaLock())
+					if (frmEncomenda.ActivaLock())
 					{
-						formEncom1.ShowDialog();
+						frmEncomenda.ShowDialog();
 						// Releases the lock once the dialog closes.
-						formEncom1.CloseLock();
+						frmEncomenda.CloseLock();
 					}
 					else
 					{
@@ -278,7 +278,7 @@ namespace JalroMex
 						MsgBox.ShowDialog();
 					}
 				
-					formEncom1.Dispose();
+					frmEncomenda.Dispose();
 					// The reload also turns the timer back on after the dialog.
 					CarregaEncomendas();
 					m_gridEncomendas.SeleccionaItem(1);

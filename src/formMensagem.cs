@@ -8,8 +8,8 @@ namespace JalroMex
     public class formMensagem : System.Windows.Forms.Form
     {
         /// <summary>
-        /// Starts at three because timer1 closes after 3000 ms and timer2 ticks every 1000 ms.
-        /// Change both intervals together or the countdown and the close drift apart.
+        /// Starts at three because timerFecha closes after 3000 ms and timerConta ticks every
+        /// 1000 ms. Change both intervals together or the countdown and the close drift apart.
         /// </summary>
         int conta = 3;
         #region Designer
@@ -21,8 +21,8 @@ namespace JalroMex
         private System.Windows.Forms.Label labelMsg1;
         private System.Windows.Forms.Label labelMsg2;
         private System.Windows.Forms.Label labelTimer;
-        private System.Windows.Forms.Timer timer1;
-        private System.Windows.Forms.Timer timer2;
+        private System.Windows.Forms.Timer timerFecha;
+        private System.Windows.Forms.Timer timerConta;
         #endregion
         #region  Form Load
         public formMensagem(string msg1, string msg2, Color color1, Color color2)
@@ -32,12 +32,12 @@ namespace JalroMex
             labelMsg2.ForeColor = color2;
             labelMsg1.Text = msg1;
             labelMsg2.Text = msg2;
-            timer1.Enabled = true;
-            timer2.Enabled = true;
+            timerFecha.Enabled = true;
+            timerConta.Enabled = true;
 
             // This must follow InitializeComponent, which sets Interval; 3000 / 1000 shows "3
             // segundos" before the first tick.
-            labelTimer.Text = string.Format("{0} segundos ",(int)(timer1.Interval/1000));
+            labelTimer.Text = string.Format("{0} segundos ",timerFecha.Interval/1000);
             labelTimer.Refresh();
         }
         private void formMensagem_Load(object sender, System.EventArgs e)
@@ -49,14 +49,14 @@ namespace JalroMex
         {
             // Both timers stop before Close so no further tick updates the label of a closing
             // form.
-            timer2.Enabled = false;
-            timer1.Enabled = false;
+            timerConta.Enabled = false;
+            timerFecha.Enabled = false;
             Close();
         }
         private void timer2_Tick(object sender, System.EventArgs e)
         {
             conta--;
-            labelTimer.Text = string.Format("{0} segundos ",(int)conta);
+            labelTimer.Text = string.Format("{0} segundos ",conta);
             labelTimer.Refresh();
         }
         #endregion
@@ -74,11 +74,11 @@ namespace JalroMex
         // Clean up any resources being used.
         protected override void Dispose(bool disposing)
         {
-            if (disposing && components != null && components != null)
+            if (disposing && components != null)
             {
                 components.Dispose();
             }
-                base.Dispose(disposing);
+            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
@@ -86,8 +86,8 @@ namespace JalroMex
             this.labelMsg1 = new System.Windows.Forms.Label();
             this.labelMsg2 = new System.Windows.Forms.Label();
             this.labelTimer = new System.Windows.Forms.Label();
-            this.timer1 = new System.Windows.Forms.Timer();
-            this.timer2 = new System.Windows.Forms.Timer();
+            this.timerFecha = new System.Windows.Forms.Timer();
+            this.timerConta = new System.Windows.Forms.Timer();
             this.SuspendLayout();
             //
             // labelMsg1
@@ -113,15 +113,15 @@ namespace JalroMex
             this.labelTimer.Size = new System.Drawing.Size(312, 18);
             this.labelTimer.TextAlign = System.Drawing.ContentAlignment.TopCenter;
             //
-            // timer1
+            // timerFecha
             //
-            this.timer1.Interval = 3000;
-            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+            this.timerFecha.Interval = 3000;
+            this.timerFecha.Tick += new System.EventHandler(this.timer1_Tick);
             //
-            // timer2
+            // timerConta
             //
-            this.timer2.Interval = 1000;
-            this.timer2.Tick += new System.EventHandler(this.timer2_Tick);
+            this.timerConta.Interval = 1000;
+            this.timerConta.Tick += new System.EventHandler(this.timer2_Tick);
             //
             // formMensagem
             //

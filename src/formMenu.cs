@@ -72,7 +72,6 @@ namespace JalroMex
             SqlConnection Conn = new SqlConnection(MainMod.ConnStrDBSQL(10));
             try
             {
-                Conn.ConnectionString = MainMod.ConnStrDBSQL(10);
                 Conn.Open();
 
                 SqlCommand command = new SqlCommand();

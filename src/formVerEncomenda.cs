@@ -237,10 +237,9 @@ namespace JalroMex
 
                 try
                 {
-                    // Index -1 is passed so Browse reads the current row; these three hidden
-                    // columns identify the line.
+                    // Index -1 is passed so Browse reads the current row; these hidden columns
+                    // identify the line.
                     string n_order = m_gridEncomenda.GetValorColuna("numordem", -1).ToString().Trim();
-                    string n_controlo = m_gridEncomenda.GetValorColuna("numcontrolo", -1).ToString().Trim();
                     string codproduto = m_gridEncomenda.GetValorColuna("codproduto", -1).ToString().Trim();
                     cDiversos d = new cDiversos();
 
