@@ -8,16 +8,12 @@ using System.Windows.Forms;
 
 namespace JalroMex
 {
-    /// <summary>
-    /// Funções globais que devem estar em bibliotecas
-    /// </summary>
-    /// 
     #region struct_Lista
+    /// <summary>
+    /// As a struct, an item read from a List is a copy; to change it, store it back.
+    /// </summary>
     public struct struct_Lista
     {
-        /// <summary>
-        /// As a struct, an item read from a List is a copy; to change it, store it back.
-        /// </summary>
         private object objValue;
         private string stexto;
         #region Value
@@ -37,6 +33,9 @@ namespace JalroMex
     }
 
     #endregion
+    /// <summary>
+    /// Funções globais que devem estar em bibliotecas
+    /// </summary>
     public static class Funcoes
     {
         /// <summary>
