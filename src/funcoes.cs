@@ -115,8 +115,6 @@ namespace JalroMex
         {
             // Var0=Número a converter, Cambio=Unidade de troca, Sexo=Adgetivo
 
-            string texto = "";
-
             string[] um_singular = new string[10];
             string[] dezenas = new string[9];
             string[] centenas = new string[9];
@@ -162,7 +160,7 @@ namespace JalroMex
             // words without unit names.
             if (Cambio == "")
             {
-                return texto;
+                return "";
             }
 
 
