@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using System.Data.SqlClient;
 
 namespace JalroMex
@@ -144,7 +145,8 @@ namespace JalroMex
         /// mode: 1 rounds to nearest, 2 truncates, 3 rounds up, 4 returns the value untouched, and
         /// anything else truncates like 2. For 12.3456 at 2 places: strParteInteira is "12", i is 4,
         /// strParte2 is "3456", curResParte2 is 34 and curCasasDec is 56. Mode 1 gives 12.35, mode
-        /// 2 gives 12.34 and mode 3 gives 12.35.
+        /// 2 gives 12.34 and mode 3 gives 12.35. The result's text is always built with a "." and
+        /// so is read back in the invariant culture, whatever the device's decimal separator.
         /// </summary>
         public double ArredondaVal(double curVal, object CasasDec, object Tipo)
         {
@@ -213,19 +215,20 @@ namespace JalroMex
                 switch (intTipo)
                 {
                     case 1:
-                        // A trailing 5 gets a small nudge first. This makes Math.Round, which
-                        // rounds half to even by default, round the half upwards instead. For
-                        // example, 2.345 at 2 places goes to 2.3451, which rounds to 2.35.
+                        // A trailing 5 gets a small nudge first, one place past the last digit.
+                        // This makes Math.Round, which rounds half to even by default, round the
+                        // half upwards instead. For example, 2.345 at 2 places goes to 2.3451,
+                        // which rounds to 2.35, and 0.03495 goes to 0.034951, which stays 0.03.
                         if (strParte2.EndsWith("5"))
                         {
-                            curVal = curVal + 0.0001;
+                            curVal = curVal + Math.Pow(10, -(i + 1));
                         }
                         return (Math.Round(curVal, intCasasDec));
                     case 2:
                         // The kept digits are padded back to their places, so 12.056 keeps
                         // 12.05 and not 12.5.
                         strParte1 = string.Format("{0}.{1}", strParte1, curResParte2.ToString().PadLeft(intCasasDec, '0'));
-                        return (Convert.ToDouble(strParte1));
+                        return (Convert.ToDouble(strParte1, CultureInfo.InvariantCulture));
                     // Round up: the kept digits are raised by one. The branch inside carries into
                     // the integer part when the raised digits come out as zero, as 99 to 100.
                     case 3:
@@ -236,14 +239,14 @@ namespace JalroMex
                             {
                                 curResParte2 = 0;
                                 strParte2 = string.Format("{0}.{1}", Convert.ToDouble(strParte1) + 1, curResParte2);
-                                return (Convert.ToDouble(strParte2));
+                                return (Convert.ToDouble(strParte2, CultureInfo.InvariantCulture));
                             }
                         }
                         strParte1 = string.Format("{0}.{1}", Convert.ToDouble(strParte1), curResParte2.ToString().PadLeft(intCasasDec, '0'));
-                        return (Convert.ToDouble(strParte1));
+                        return (Convert.ToDouble(strParte1, CultureInfo.InvariantCulture));
                     default:
                         strParte1 = string.Format("{0}.{1}", Convert.ToDouble(strParte1), curResParte2.ToString().PadLeft(intCasasDec, '0'));
-                        return Convert.ToDouble(strParte1);
+                        return Convert.ToDouble(strParte1, CultureInfo.InvariantCulture);
                 }
             }
             else
@@ -261,21 +264,21 @@ namespace JalroMex
                         return (Math.Round(curVal, intCasasDec));
                     case 2:
                         strParte1 = string.Format("{0}.{1}", strParte1, strParte2.Substring(0, intCasasDec));
-                        return Convert.ToDouble(strParte1);
+                        return Convert.ToDouble(strParte1, CultureInfo.InvariantCulture);
                     case 3:
                         if (curCasasDec > 0)
                         {
                             strParte1 = string.Format("{0}.{1}", strParte1, curResParte2);
-                            return (Convert.ToDouble(strParte1) + 1);
+                            return (Convert.ToDouble(strParte1, CultureInfo.InvariantCulture) + 1);
                         }
                         else
                         {
                             strParte1 = string.Format("{0}.{1}", strParte1, curResParte2);
-                            return Convert.ToDouble(strParte1);
+                            return Convert.ToDouble(strParte1, CultureInfo.InvariantCulture);
                         }
                     default:
                         strParte1 = string.Format("{0}.{1}", strParte1, curResParte2);
-                        return (Convert.ToDouble(strParte1));
+                        return (Convert.ToDouble(strParte1, CultureInfo.InvariantCulture));
                 }
             }
 
@@ -346,8 +349,9 @@ namespace JalroMex
                     //Flag, se tem um registo valido (com data)
                     bool bolValido = false;
                     // Dates are compared as strings, so DataInicial, DataFinal and strData must
-                    // all use the same zero-padded year-first format for the ordering to hold.
-                    if ((strData.CompareTo(rs["datainicial"].ToString().Trim()) >= 0))
+                    // all use the same zero-padded year-first format for the ordering to hold. A
+                    // row without DataInicial has no period to count, so it is not taken as dated.
+                    if (rs["datainicial"].ToString().Trim() != "" && (strData.CompareTo(rs["datainicial"].ToString().Trim()) >= 0))
                     {
                         if (strData.CompareTo(rs["datafinal"].ToString().Trim()) <= 0)
                         {
@@ -505,9 +509,7 @@ namespace JalroMex
                 {
                     strPrecoValor = "P";
 
-                    // precodigit goes through Convert.ToInt32 here, which rounds it. So a
-                    // typed price below 0.5 counts as zero and falls through to precopro.
-                    if (Convert.ToInt32(rsRefTabDescontos["precodigit"]) != 0)
+                    if (Convert.ToDouble(rsRefTabDescontos["precodigit"]) != 0)
                     {
                         curPreco = Convert.ToDouble(rsRefTabDescontos["precodigit"]);
                         strEncontrou = "S";
@@ -585,19 +587,19 @@ namespace JalroMex
                     {
                         if ((rsRefTabDescontos["descpro"].ToString().Trim() == ""))
                         {
-                            if (Convert.ToInt32(rsRefTabDescontos["desc1digit"]) != 0)
+                            if (Convert.ToDouble(rsRefTabDescontos["desc1digit"]) != 0)
                             {
                                 curDesc1 = Convert.ToDouble(rsRefTabDescontos["desc1digit"]);
                                 strEncontrou = "S";
                             }
 
-                            if (Convert.ToInt32(rsRefTabDescontos["desc2digit"]) != 0)
+                            if (Convert.ToDouble(rsRefTabDescontos["desc2digit"]) != 0)
                             {
                                 curDesc2 = Convert.ToDouble(rsRefTabDescontos["desc2digit"]);
                                 strEncontrou = "S";
                             }
 
-                            if (Convert.ToInt32(rsRefTabDescontos["desc3digit"]) != 0)
+                            if (Convert.ToDouble(rsRefTabDescontos["desc3digit"]) != 0)
                             {
                                 curDesc3 = Convert.ToDouble(rsRefTabDescontos["desc3digit"]);
                                 strEncontrou = "S";
@@ -1129,351 +1131,358 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
             // written by trans.
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(MainMod.ConnStrDBSQL(10));
             conn.Open();
-
-            //FO	Ficha do Produto
-            //FC	Ficha do Cliente
-            //VP	Vendedor do Produto
-            //VC	Vendedor do Cliente
-            //VU	Vendedor do Utilizador
-
-            if (MainMod.utilizador_venddef == "P")
+            // Closed in finally, so an error in a read or an insert does not leave it open.
+            try
             {
-                Vendedor = clsProduto.Vendedor;
-            }
-            else if (MainMod.utilizador_venddef == "C")
-            {
-                //Busca o Vendedor do documento na ficha do cliente
-                System.Data.SqlClient.SqlCommand SqlCmd = new System.Data.SqlClient.SqlCommand();
-                SqlCmd.Connection = conn;
-                SqlCmd.CommandText = "Select vendedor from clientes with (nolock) where codigo=@cliente";
-                SqlCmd.Parameters.Add("@cliente", System.Data.SqlDbType.VarChar).Value = Cliente ?? "";
-                SqlDataReader rs = SqlCmd.ExecuteReader();
-                if (rs.Read())
+
+                //FO	Ficha do Produto
+                //FC	Ficha do Cliente
+                //VP	Vendedor do Produto
+                //VC	Vendedor do Cliente
+                //VU	Vendedor do Utilizador
+
+                if (MainMod.utilizador_venddef == "P")
                 {
-                    Vendedor = rs["vendedor"].ToString();
+                    Vendedor = clsProduto.Vendedor;
                 }
-                rs.Close();
-            }
-            else if (MainMod.utilizador_venddef == "U")
-            {
-                //Nesta situação o vendedor do documento é o vendedor do utilizador
-                Vendedor = MainMod.utilizador_vendedorutil;
-            }
-
-            SqlConnection cn = trans.Connection;
-            System.Data.SqlClient.SqlCommand cmd = new SqlCommand();
-            cmd.Connection = cn;
-            cmd.Transaction = trans;
-
-            if (retorno == 0)
-            {
-                //Não pode forçar
-                if (forcado == 0)
+                else if (MainMod.utilizador_venddef == "C")
                 {
-                    //Tem que existir o controlo de existencia no produto
-                    if (clsProduto.ControlaExistencia == "1")
+                    //Busca o Vendedor do documento na ficha do cliente
+                    System.Data.SqlClient.SqlCommand SqlCmd = new System.Data.SqlClient.SqlCommand();
+                    SqlCmd.Connection = conn;
+                    SqlCmd.CommandText = "Select vendedor from clientes with (nolock) where codigo=@cliente";
+                    SqlCmd.Parameters.Add("@cliente", System.Data.SqlDbType.VarChar).Value = Cliente ?? "";
+                    SqlDataReader rs = SqlCmd.ExecuteReader();
+                    if (rs.Read())
                     {
-                        if (retorno == 0)
+                        Vendedor = rs["vendedor"].ToString();
+                    }
+                    rs.Close();
+                }
+                else if (MainMod.utilizador_venddef == "U")
+                {
+                    //Nesta situação o vendedor do documento é o vendedor do utilizador
+                    Vendedor = MainMod.utilizador_vendedorutil;
+                }
+
+                SqlConnection cn = trans.Connection;
+                System.Data.SqlClient.SqlCommand cmd = new SqlCommand();
+                cmd.Connection = cn;
+                cmd.Transaction = trans;
+
+                if (retorno == 0)
+                {
+                    //Não pode forçar
+                    if (forcado == 0)
+                    {
+                        //Tem que existir o controlo de existencia no produto
+                        if (clsProduto.ControlaExistencia == "1")
                         {
-                            // A lot-controlled product must carry a lot before its stock can be
-                            // checked.
-                            if (clsProduto.ProdutoLote == 1 && Lote.Trim().Length == 0)
+                            if (retorno == 0)
                             {
-                                retorno = -1;
+                                // A lot-controlled product must carry a lot before its stock can be
+                                // checked.
+                                if (clsProduto.ProdutoLote == 1 && Lote.Trim().Length == 0)
+                                {
+                                    retorno = -1;
+                                }
                             }
-                        }
-                        if (retorno == 0)
-                        {
-                            // The balance is read for the user's warehouse and for the given
-                            // location, lot and dates, with blanks widened to "%".
-                            curDispo_Art = SaldoProduto(conn, clsProduto.Codigo, MainMod.utilizador_armazem,
-                            Loc, Lote, "", "", "", "", "", "", "", "", DataFabrico, DataValidade);
-                            if (curDispo_Art < QuantN)
+                            if (retorno == 0)
                             {
-                                retorno = -2;
+                                // The balance is read for the user's warehouse and for the given
+                                // location, lot and dates, with blanks widened to "%".
+                                curDispo_Art = SaldoProduto(conn, clsProduto.Codigo, MainMod.utilizador_armazem,
+                                Loc, Lote, "", "", "", "", "", "", "", "", DataFabrico, DataValidade);
+                                if (curDispo_Art < QuantN)
+                                {
+                                    retorno = -2;
+                                }
                             }
                         }
                     }
                 }
-            }
 
-            //Insiro a linha
-            if (retorno == 0)
-            {
-                // The control number is consumed even when quantidade_rotura skips the movement
-                // insert, so both tables share the same numRegi.
-                int numRegi = ProximoNumControloEncomenda(trans);
-
-                System.Text.StringBuilder strSQL = new System.Text.StringBuilder();
-                strSQL.Append("Insert into MovProduto (");
-                strSQL.Append("wusados,codigo,descricao,tipo,numero,ano,data,preco,quantnormal,quantconvert,quantcubicagem,");
-                strSQL.Append("cubicagem1,cubicagem2,cubicagem3,ivatabela,ivataxa,valoriva,descontoper1,descontoper2,descontoper3,");
-                strSQL.Append("descontopergeral,valdesconto1,valdesconto2,valdesconto3,valdescontogeral,totaldesconto,valdespesa,");
-                strSQL.Append("despesaper,valoriliq,pvpaplicado,precoaplicado,pmcusto,upcusto,upcompra,portes,terceiro,clifor,");
-                strSQL.Append("unidade,vendedor,armazem,afectacli,afectafor,afectastk,sinal,caixa,aplic,tipoencomenda,");
-                strSQL.Append("numencomenda,regiencomenda,tipoguia,numguia,dataguia,estacao,sexo,referencia,modelo,cor,tamanho,comprimento,");
-                strSQL.Append("fornece,obslinha,chave,utilizador,datasys,integrou,contacontab,fechado,proddiversos,localizacao,outunicod,");
-                strSQL.Append("outuniquant,imptrans,cambio,valcambio,vendedorfixo,lote,datavalidade,datafabrico,taxairs,incidirs,valorirs,");
-                strSQL.Append("numcontrolo,rotura,selecfecha,ordem_edi,datadevolucao,identifica,paletes,pecas,docpublicidade,docassinatura,");
-                strSQL.Append("numordemassipub,bonus,codigobarras)");
-                strSQL.Append(" VALUES (");
-                strSQL.Append("'',@codigo,@descricao,@tipo,@numero,@ano,@data,@preco,@quantnormal,@quantconvert,@quantcubicagem,");
-                strSQL.Append("@cubicagem1,@cubicagem2,@cubicagem3,@ivatabela,@ivataxa,@valoriva,@descontoper1,@descontoper2,@descontoper3,");
-                strSQL.Append("@descontopergeral,@valdesconto1,@valdesconto2,@valdesconto3,@valdescontogeral,@totaldesconto,@valdespesa,");
-                strSQL.Append("@despesaper,@valoriliq,@pvpaplicado,@precoaplicado,@pmcusto,@upcusto,@upcompra,@portes,@terceiro,@clifor,");
-                strSQL.Append("@unidade,@vendedor,@armazem,@afectacli,@afectafor,@afectastk,@sinal,@caixa,@aplic,@tipoencomenda,");
-                strSQL.Append("@numencomenda,@regiencomenda,@tipoguia,@numguia,@dataguia,@estacao,@sexo,@referencia,@modelo,@cor,@tamanho,@comprimento,");
-                strSQL.Append("@fornece,@obslinha,@chave,@utilizador,getdate(),@integrou,@contacontab,@fechado,@proddiversos,@localizacao,@outunicod,");
-                strSQL.Append("@outuniquant,@imptrans,@cambio,@valcambio,@vendedorfixo,@lote,@datavalidade,@datafabrico,@taxairs,@incidirs,@valorirs,");
-                strSQL.Append("@numcontrolo,@rotura,@selecfecha,@ordem_edi,@datadevolucao,@identifica,@paletes,@pecas,@docpublicidade,@docassinatura,");
-                strSQL.Append("@numordemassipub,@bonus,@codigobarras )");
-
-                //Preco de custo do produto
-                //Necessário para actualizar o preço na descrição da primeira linha
-                if (curPrecoAplic == 0 && MainMod.Tipo_AfectaStk.StartsWith("S"))
+                //Insiro a linha
+                if (retorno == 0)
                 {
-                    curPrecoAplic = Preco;
-                }
+                    // The control number is consumed even when quantidade_rotura skips the movement
+                    // insert, so both tables share the same numRegi.
+                    int numRegi = ProximoNumControloEncomenda(trans);
+
+                    System.Text.StringBuilder strSQL = new System.Text.StringBuilder();
+                    strSQL.Append("Insert into MovProduto (");
+                    strSQL.Append("wusados,codigo,descricao,tipo,numero,ano,data,preco,quantnormal,quantconvert,quantcubicagem,");
+                    strSQL.Append("cubicagem1,cubicagem2,cubicagem3,ivatabela,ivataxa,valoriva,descontoper1,descontoper2,descontoper3,");
+                    strSQL.Append("descontopergeral,valdesconto1,valdesconto2,valdesconto3,valdescontogeral,totaldesconto,valdespesa,");
+                    strSQL.Append("despesaper,valoriliq,pvpaplicado,precoaplicado,pmcusto,upcusto,upcompra,portes,terceiro,clifor,");
+                    strSQL.Append("unidade,vendedor,armazem,afectacli,afectafor,afectastk,sinal,caixa,aplic,tipoencomenda,");
+                    strSQL.Append("numencomenda,regiencomenda,tipoguia,numguia,dataguia,estacao,sexo,referencia,modelo,cor,tamanho,comprimento,");
+                    strSQL.Append("fornece,obslinha,chave,utilizador,datasys,integrou,contacontab,fechado,proddiversos,localizacao,outunicod,");
+                    strSQL.Append("outuniquant,imptrans,cambio,valcambio,vendedorfixo,lote,datavalidade,datafabrico,taxairs,incidirs,valorirs,");
+                    strSQL.Append("numcontrolo,rotura,selecfecha,ordem_edi,datadevolucao,identifica,paletes,pecas,docpublicidade,docassinatura,");
+                    strSQL.Append("numordemassipub,bonus,codigobarras)");
+                    strSQL.Append(" VALUES (");
+                    strSQL.Append("'',@codigo,@descricao,@tipo,@numero,@ano,@data,@preco,@quantnormal,@quantconvert,@quantcubicagem,");
+                    strSQL.Append("@cubicagem1,@cubicagem2,@cubicagem3,@ivatabela,@ivataxa,@valoriva,@descontoper1,@descontoper2,@descontoper3,");
+                    strSQL.Append("@descontopergeral,@valdesconto1,@valdesconto2,@valdesconto3,@valdescontogeral,@totaldesconto,@valdespesa,");
+                    strSQL.Append("@despesaper,@valoriliq,@pvpaplicado,@precoaplicado,@pmcusto,@upcusto,@upcompra,@portes,@terceiro,@clifor,");
+                    strSQL.Append("@unidade,@vendedor,@armazem,@afectacli,@afectafor,@afectastk,@sinal,@caixa,@aplic,@tipoencomenda,");
+                    strSQL.Append("@numencomenda,@regiencomenda,@tipoguia,@numguia,@dataguia,@estacao,@sexo,@referencia,@modelo,@cor,@tamanho,@comprimento,");
+                    strSQL.Append("@fornece,@obslinha,@chave,@utilizador,getdate(),@integrou,@contacontab,@fechado,@proddiversos,@localizacao,@outunicod,");
+                    strSQL.Append("@outuniquant,@imptrans,@cambio,@valcambio,@vendedorfixo,@lote,@datavalidade,@datafabrico,@taxairs,@incidirs,@valorirs,");
+                    strSQL.Append("@numcontrolo,@rotura,@selecfecha,@ordem_edi,@datadevolucao,@identifica,@paletes,@pecas,@docpublicidade,@docassinatura,");
+                    strSQL.Append("@numordemassipub,@bonus,@codigobarras )");
+
+                    //Preco de custo do produto
+                    //Necessário para actualizar o preço na descrição da primeira linha
+                    if (curPrecoAplic == 0 && MainMod.Tipo_AfectaStk.StartsWith("S"))
+                    {
+                        curPrecoAplic = Preco;
+                    }
 
 
-                //#5316 - Não multiplica o preço pelos dias
-                //Determina o valor a apresentar para os preços (s/ IVA ou c/ IVA)
+                    //#5316 - Não multiplica o preço pelos dias
+                    //Determina o valor a apresentar para os preços (s/ IVA ou c/ IVA)
 
-                //Preço s/IVA
-                if (clsProduto.Medic == "1")
-                {
-                    // Converts a VAT-inclusive price to a net price at the purchase rate, then
-                    // rounds to MainMod.DecimaisPreco places using mode 1. For example, 12.30 at
-                    // 23% gives 10.00.
-                    Preco = Preco / (1 + (clsProduto.IvaTaxaCompra / 100));
-                    Preco = ArredondaVal(Preco, MainMod.DecimaisPreco, 1);
-                }
-
-
-                //Preço c/ IVA
-                if (clsProduto.IvaIncluido == 1)
-                {
-                    // Same conversion at the sales rate when the product price includes VAT. If
-                    // both flags are set, both divisions are applied one after the other.
-                    Preco = Preco / (1 + (clsProduto.IvaTaxaVenda) / 100);
-                    Preco = ArredondaVal(Preco, MainMod.DecimaisPreco, 1);
-                }
+                    //Preço s/IVA
+                    if (clsProduto.Medic == "1")
+                    {
+                        // Converts a VAT-inclusive price to a net price at the purchase rate, then
+                        // rounds to MainMod.DecimaisPreco places using mode 1. For example, 12.30 at
+                        // 23% gives 10.00.
+                        Preco = Preco / (1 + (clsProduto.IvaTaxaCompra / 100));
+                        Preco = ArredondaVal(Preco, MainMod.DecimaisPreco, 1);
+                    }
 
 
-                double curVal1 = 0;
-                double curVal2 = 0;
-                double curVal3 = 0;
-                double curValTemp = 0;
-                double curValorIliq = 0;
+                    //Preço c/ IVA
+                    if (clsProduto.IvaIncluido == 1)
+                    {
+                        // Same conversion at the sales rate when the product price includes VAT. If
+                        // both flags are set, both divisions are applied one after the other.
+                        Preco = Preco / (1 + (clsProduto.IvaTaxaVenda) / 100);
+                        Preco = ArredondaVal(Preco, MainMod.DecimaisPreco, 1);
+                    }
 
 
-                //Aplica o(s) Desconto(s)
-                curVal1 = Preco * QuantN * Desc1P / 100;
-                curVal2 = ((Preco * QuantN) - curVal1) * Desc2P / 100;
-                curVal3 = ((Preco * QuantN) - (curVal1 + curVal2)) * Desc3P / 100;
-
-                //Valor dos Descontos
-                curValTemp = Arredonda_Valores(conn, "C", Cliente, ArredondaVal(curVal1, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal2, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal3, MainMod.DecimaisGeral, 1), TipoArredondamento.ValorProdutos_Desconto);
+                    double curVal1 = 0;
+                    double curVal2 = 0;
+                    double curVal3 = 0;
+                    double curValTemp = 0;
+                    double curValorIliq = 0;
 
 
-                //Valor Iliquido
-                curValorIliq = Arredonda_Valores(conn, "C", Cliente, Preco * QuantN, TipoArredondamento.ValorProdutos_Iliquido);
+                    //Aplica o(s) Desconto(s)
+                    curVal1 = Preco * QuantN * Desc1P / 100;
+                    curVal2 = ((Preco * QuantN) - curVal1) * Desc2P / 100;
+                    curVal3 = ((Preco * QuantN) - (curVal1 + curVal2)) * Desc3P / 100;
 
-                //Valor do IVA
-                curValorIVA = (curValorIliq - curValTemp) * (clsProduto.IvaTaxaVenda / 100);
-                curValorIVA = Arredonda_Valores(conn, "C", Cliente, curValorIVA, TipoArredondamento.ValorProdutos_IVA);
+                    //Valor dos Descontos
+                    curValTemp = Arredonda_Valores(conn, "C", Cliente, ArredondaVal(curVal1, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal2, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal3, MainMod.DecimaisGeral, 1), TipoArredondamento.ValorProdutos_Desconto);
 
-                cmd.Parameters.Add("@codigo", System.Data.SqlDbType.VarChar, 15).Value = clsProduto.Codigo;
-                cmd.Parameters.Add("@descricao", System.Data.SqlDbType.VarChar, 50).Value = clsProduto.Descricao;
-                cmd.Parameters.Add("@tipo", System.Data.SqlDbType.VarChar, 3).Value = MainMod.utilizador_tipomov;
-                cmd.Parameters.Add("@numero", System.Data.SqlDbType.VarChar, 8).Value = "";
-                cmd.Parameters.Add("@ano", System.Data.SqlDbType.VarChar, 4).Value = Ano;
-                cmd.Parameters.Add("@data", System.Data.SqlDbType.VarChar, 10).Value = Data;
-                cmd.Parameters.Add("@preco", System.Data.SqlDbType.Money).Value = Preco;
-                cmd.Parameters.Add("@quantnormal", System.Data.SqlDbType.Money).Value = QuantN;
-                // @armazemdest is added below but the INSERT text never references it. SqlClient
-                // ignores parameters that the text does not use.
-                cmd.Parameters.Add("@quantconvert", System.Data.SqlDbType.BigInt).Value = 1;
-                cmd.Parameters.Add("@quantcubicagem", System.Data.SqlDbType.Money).Value = 1;
-                cmd.Parameters.Add("@cubicagem1", System.Data.SqlDbType.Money).Value = 1;
-                cmd.Parameters.Add("@cubicagem2", System.Data.SqlDbType.Money).Value = 1;
-                cmd.Parameters.Add("@cubicagem3", System.Data.SqlDbType.Money).Value = 1;
-                cmd.Parameters.Add("@ivatabela", System.Data.SqlDbType.VarChar, 2).Value = clsProduto.IvaTabVenda;
-                cmd.Parameters.Add("@ivataxa", System.Data.SqlDbType.Money).Value = clsProduto.IvaTaxaVenda;
-                cmd.Parameters.Add("@VALORIVA", System.Data.SqlDbType.Money).Value = curValorIVA;
-                cmd.Parameters.Add("@descontoper1", System.Data.SqlDbType.Money).Value = Desc1P;
-                cmd.Parameters.Add("@descontoper2", System.Data.SqlDbType.Money).Value = Desc2P;
-                cmd.Parameters.Add("@descontoper3", System.Data.SqlDbType.Money).Value = Desc3P;
-                cmd.Parameters.Add("@descontopergeral", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@valdesconto1", System.Data.SqlDbType.Money).Value = curVal1;
-                cmd.Parameters.Add("@valdesconto2", System.Data.SqlDbType.Money).Value = curVal2;
-                cmd.Parameters.Add("@valdesconto3", System.Data.SqlDbType.Money).Value = curVal3;
-                cmd.Parameters.Add("@valdescontogeral", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@totaldesconto", System.Data.SqlDbType.Money).Value = curValTemp;
-                cmd.Parameters.Add("@valdespesa", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@despesaper", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@ValorIliq", System.Data.SqlDbType.Money).Value = curValorIliq;
-                cmd.Parameters.Add("@pvpaplicado", System.Data.SqlDbType.VarChar, 1).Value = "D";
-                cmd.Parameters.Add("@precoaplicado", System.Data.SqlDbType.Money).Value = curPrecoAplic;
-                cmd.Parameters.Add("@pmcusto", System.Data.SqlDbType.Money).Value = clsProduto.PMCusto;
-                cmd.Parameters.Add("@upcusto", System.Data.SqlDbType.Money).Value = clsProduto.UPCusto;
-                cmd.Parameters.Add("@upcompra", System.Data.SqlDbType.Money).Value = clsProduto.UPCompra;
-                cmd.Parameters.Add("@portes", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@terceiro", System.Data.SqlDbType.VarChar, 10).Value = Cliente;
-                cmd.Parameters.Add("@clifor", System.Data.SqlDbType.VarChar, 1).Value = "C";
-                cmd.Parameters.Add("@unidade", System.Data.SqlDbType.VarChar, 3).Value = clsProduto.UnidadeVenda;
-                cmd.Parameters.Add("@vendedor", System.Data.SqlDbType.VarChar, 2).Value = Vendedor;
-                cmd.Parameters.Add("@armazem", System.Data.SqlDbType.VarChar, 3).Value = MainMod.utilizador_armazem;
-                cmd.Parameters.Add("@armazemdest", System.Data.SqlDbType.VarChar, 3).Value = "";
-                cmd.Parameters.Add("@afectacli", System.Data.SqlDbType.VarChar, 2).Value = MainMod.Tipo_AfectaCli;
-                cmd.Parameters.Add("@afectafor", System.Data.SqlDbType.VarChar, 2).Value = "";
-                cmd.Parameters.Add("@afectastk", System.Data.SqlDbType.VarChar, 2).Value = MainMod.Tipo_AfectaStk;
-                cmd.Parameters.Add("@sinal", System.Data.SqlDbType.Int).Value = 1;
-                cmd.Parameters.Add("@caixa", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_caixa;
-                cmd.Parameters.Add("@aplic", System.Data.SqlDbType.VarChar, 2).Value = "FC";
-                cmd.Parameters.Add("@tipoencomenda", System.Data.SqlDbType.VarChar, 3).Value = "Cli";
-                cmd.Parameters.Add("@numencomenda", System.Data.SqlDbType.VarChar, 10).Value = NumEnc;
-                cmd.Parameters.Add("@RegiEncomenda", System.Data.SqlDbType.BigInt).Value = numRegi;
-                cmd.Parameters.Add("@tipoguia", System.Data.SqlDbType.VarChar, 3).Value = "";
-                cmd.Parameters.Add("@numguia", System.Data.SqlDbType.VarChar, 8).Value = "";
-                cmd.Parameters.Add("@Dataguia", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@estacao", System.Data.SqlDbType.VarChar, 1).Value = "";
-                cmd.Parameters.Add("@sexo", System.Data.SqlDbType.VarChar, 1).Value = "";
-                cmd.Parameters.Add("@referencia", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@modelo", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@cor", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@tamanho", System.Data.SqlDbType.VarChar, 5).Value = "";
-                cmd.Parameters.Add("@comprimento", System.Data.SqlDbType.VarChar, 5).Value = "";
-                cmd.Parameters.Add("@fornece", System.Data.SqlDbType.VarChar, 10).Value = clsProduto.Fornecedor;
-                cmd.Parameters.Add("@obslinha", System.Data.SqlDbType.Text).Value = ObsLin;
-                cmd.Parameters.Add("@chave", System.Data.SqlDbType.VarChar, 52).Value = "";
-                cmd.Parameters.Add("@utilizador", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_codigo;
-                cmd.Parameters.Add("@integrou", System.Data.SqlDbType.VarChar, 1).Value = "N";
-                cmd.Parameters.Add("@contacontab", System.Data.SqlDbType.VarChar, 20).Value = "";
-                cmd.Parameters.Add("@FECHADO", System.Data.SqlDbType.VarChar, 1).Value = "N";
-                cmd.Parameters.Add("@proddiversos", System.Data.SqlDbType.VarChar, 1).Value = "N";
-                // An empty location is stored as "0".
-                if(Loc.Trim()=="")
-                {
-                    Loc="0";
-                }
-                cmd.Parameters.Add("@localizacao", System.Data.SqlDbType.VarChar, 5).Value = Loc;
-                cmd.Parameters.Add("@OutUniCod", System.Data.SqlDbType.VarChar, 3).Value = "";
-                cmd.Parameters.Add("@OutUniQuant", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@imptrans", System.Data.SqlDbType.VarChar, 1).Value = "";
-                cmd.Parameters.Add("@cambio", System.Data.SqlDbType.VarChar, 1).Value = MainMod.cambio;
-                cmd.Parameters.Add("@valcambio", System.Data.SqlDbType.Money).Value = MainMod.valcambio;
-                cmd.Parameters.Add("@vendedorfixo", System.Data.SqlDbType.VarChar, 2).Value = "";
-                cmd.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 10).Value = Lote;
-                cmd.Parameters.Add("@DataValidade", System.Data.SqlDbType.VarChar, 10).Value = DataValidade;
-                cmd.Parameters.Add("@DataFabrico", System.Data.SqlDbType.VarChar, 10).Value = DataFabrico;
-                cmd.Parameters.Add("@TaxaIRS", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@IncidIRS", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@ValorIRS", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@NumControlo", System.Data.SqlDbType.VarChar, 8).Value = numcontrolo;
-                cmd.Parameters.Add("@Rotura", System.Data.SqlDbType.VarChar, 4).Value = "";
-                cmd.Parameters.Add("@SelecFecha", System.Data.SqlDbType.Int).Value = 1;
-                cmd.Parameters.Add("@Ordem_EDI", System.Data.SqlDbType.Int).Value = 0;
-                cmd.Parameters.Add("@DataDevolucao", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@Identifica", System.Data.SqlDbType.VarChar, 50).Value = Guid.NewGuid().ToString();
-                cmd.Parameters.Add("@Paletes", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@Pecas", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@DocPublicidade", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@DocAssinatura", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@NumOrdemAssiPub", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@Bonus", System.Data.SqlDbType.Int).Value = 0;
-                cmd.Parameters.Add("@CodigoBarras", System.Data.SqlDbType.VarChar, 40).Value = "";
 
-                // A nonzero quantidade_rotura records a stock shortage. Only the order line is
-                // written, with that quantity and the ruptura code, and no stock movement is
-                // created.
-                if (quantidade_rotura == 0)
-                {
+                    //Valor Iliquido
+                    curValorIliq = Arredonda_Valores(conn, "C", Cliente, Preco * QuantN, TipoArredondamento.ValorProdutos_Iliquido);
+
+                    //Valor do IVA
+                    curValorIVA = (curValorIliq - curValTemp) * (clsProduto.IvaTaxaVenda / 100);
+                    curValorIVA = Arredonda_Valores(conn, "C", Cliente, curValorIVA, TipoArredondamento.ValorProdutos_IVA);
+
+                    cmd.Parameters.Add("@codigo", System.Data.SqlDbType.VarChar, 15).Value = clsProduto.Codigo;
+                    cmd.Parameters.Add("@descricao", System.Data.SqlDbType.VarChar, 50).Value = clsProduto.Descricao;
+                    cmd.Parameters.Add("@tipo", System.Data.SqlDbType.VarChar, 3).Value = MainMod.utilizador_tipomov;
+                    cmd.Parameters.Add("@numero", System.Data.SqlDbType.VarChar, 8).Value = "";
+                    cmd.Parameters.Add("@ano", System.Data.SqlDbType.VarChar, 4).Value = Ano;
+                    cmd.Parameters.Add("@data", System.Data.SqlDbType.VarChar, 10).Value = Data;
+                    cmd.Parameters.Add("@preco", System.Data.SqlDbType.Money).Value = Preco;
+                    cmd.Parameters.Add("@quantnormal", System.Data.SqlDbType.Money).Value = QuantN;
+                    // @armazemdest is added below but the INSERT text never references it. SqlClient
+                    // ignores parameters that the text does not use.
+                    cmd.Parameters.Add("@quantconvert", System.Data.SqlDbType.BigInt).Value = 1;
+                    cmd.Parameters.Add("@quantcubicagem", System.Data.SqlDbType.Money).Value = 1;
+                    cmd.Parameters.Add("@cubicagem1", System.Data.SqlDbType.Money).Value = 1;
+                    cmd.Parameters.Add("@cubicagem2", System.Data.SqlDbType.Money).Value = 1;
+                    cmd.Parameters.Add("@cubicagem3", System.Data.SqlDbType.Money).Value = 1;
+                    cmd.Parameters.Add("@ivatabela", System.Data.SqlDbType.VarChar, 2).Value = clsProduto.IvaTabVenda;
+                    cmd.Parameters.Add("@ivataxa", System.Data.SqlDbType.Money).Value = clsProduto.IvaTaxaVenda;
+                    cmd.Parameters.Add("@VALORIVA", System.Data.SqlDbType.Money).Value = curValorIVA;
+                    cmd.Parameters.Add("@descontoper1", System.Data.SqlDbType.Money).Value = Desc1P;
+                    cmd.Parameters.Add("@descontoper2", System.Data.SqlDbType.Money).Value = Desc2P;
+                    cmd.Parameters.Add("@descontoper3", System.Data.SqlDbType.Money).Value = Desc3P;
+                    cmd.Parameters.Add("@descontopergeral", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@valdesconto1", System.Data.SqlDbType.Money).Value = curVal1;
+                    cmd.Parameters.Add("@valdesconto2", System.Data.SqlDbType.Money).Value = curVal2;
+                    cmd.Parameters.Add("@valdesconto3", System.Data.SqlDbType.Money).Value = curVal3;
+                    cmd.Parameters.Add("@valdescontogeral", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@totaldesconto", System.Data.SqlDbType.Money).Value = curValTemp;
+                    cmd.Parameters.Add("@valdespesa", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@despesaper", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@ValorIliq", System.Data.SqlDbType.Money).Value = curValorIliq;
+                    cmd.Parameters.Add("@pvpaplicado", System.Data.SqlDbType.VarChar, 1).Value = "D";
+                    cmd.Parameters.Add("@precoaplicado", System.Data.SqlDbType.Money).Value = curPrecoAplic;
+                    cmd.Parameters.Add("@pmcusto", System.Data.SqlDbType.Money).Value = clsProduto.PMCusto;
+                    cmd.Parameters.Add("@upcusto", System.Data.SqlDbType.Money).Value = clsProduto.UPCusto;
+                    cmd.Parameters.Add("@upcompra", System.Data.SqlDbType.Money).Value = clsProduto.UPCompra;
+                    cmd.Parameters.Add("@portes", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@terceiro", System.Data.SqlDbType.VarChar, 10).Value = Cliente;
+                    cmd.Parameters.Add("@clifor", System.Data.SqlDbType.VarChar, 1).Value = "C";
+                    cmd.Parameters.Add("@unidade", System.Data.SqlDbType.VarChar, 3).Value = clsProduto.UnidadeVenda;
+                    cmd.Parameters.Add("@vendedor", System.Data.SqlDbType.VarChar, 2).Value = Vendedor;
+                    cmd.Parameters.Add("@armazem", System.Data.SqlDbType.VarChar, 3).Value = MainMod.utilizador_armazem;
+                    cmd.Parameters.Add("@armazemdest", System.Data.SqlDbType.VarChar, 3).Value = "";
+                    cmd.Parameters.Add("@afectacli", System.Data.SqlDbType.VarChar, 2).Value = MainMod.Tipo_AfectaCli;
+                    cmd.Parameters.Add("@afectafor", System.Data.SqlDbType.VarChar, 2).Value = "";
+                    cmd.Parameters.Add("@afectastk", System.Data.SqlDbType.VarChar, 2).Value = MainMod.Tipo_AfectaStk;
+                    cmd.Parameters.Add("@sinal", System.Data.SqlDbType.Int).Value = 1;
+                    cmd.Parameters.Add("@caixa", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_caixa;
+                    cmd.Parameters.Add("@aplic", System.Data.SqlDbType.VarChar, 2).Value = "FC";
+                    cmd.Parameters.Add("@tipoencomenda", System.Data.SqlDbType.VarChar, 3).Value = "Cli";
+                    cmd.Parameters.Add("@numencomenda", System.Data.SqlDbType.VarChar, 10).Value = NumEnc;
+                    cmd.Parameters.Add("@RegiEncomenda", System.Data.SqlDbType.BigInt).Value = numRegi;
+                    cmd.Parameters.Add("@tipoguia", System.Data.SqlDbType.VarChar, 3).Value = "";
+                    cmd.Parameters.Add("@numguia", System.Data.SqlDbType.VarChar, 8).Value = "";
+                    cmd.Parameters.Add("@Dataguia", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@estacao", System.Data.SqlDbType.VarChar, 1).Value = "";
+                    cmd.Parameters.Add("@sexo", System.Data.SqlDbType.VarChar, 1).Value = "";
+                    cmd.Parameters.Add("@referencia", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@modelo", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@cor", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@tamanho", System.Data.SqlDbType.VarChar, 5).Value = "";
+                    cmd.Parameters.Add("@comprimento", System.Data.SqlDbType.VarChar, 5).Value = "";
+                    cmd.Parameters.Add("@fornece", System.Data.SqlDbType.VarChar, 10).Value = clsProduto.Fornecedor;
+                    cmd.Parameters.Add("@obslinha", System.Data.SqlDbType.Text).Value = ObsLin;
+                    cmd.Parameters.Add("@chave", System.Data.SqlDbType.VarChar, 52).Value = "";
+                    cmd.Parameters.Add("@utilizador", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_codigo;
+                    cmd.Parameters.Add("@integrou", System.Data.SqlDbType.VarChar, 1).Value = "N";
+                    cmd.Parameters.Add("@contacontab", System.Data.SqlDbType.VarChar, 20).Value = "";
+                    cmd.Parameters.Add("@FECHADO", System.Data.SqlDbType.VarChar, 1).Value = "N";
+                    cmd.Parameters.Add("@proddiversos", System.Data.SqlDbType.VarChar, 1).Value = "N";
+                    // An empty location is stored as "0".
+                    if(Loc.Trim()=="")
+                    {
+                        Loc="0";
+                    }
+                    cmd.Parameters.Add("@localizacao", System.Data.SqlDbType.VarChar, 5).Value = Loc;
+                    cmd.Parameters.Add("@OutUniCod", System.Data.SqlDbType.VarChar, 3).Value = "";
+                    cmd.Parameters.Add("@OutUniQuant", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@imptrans", System.Data.SqlDbType.VarChar, 1).Value = "";
+                    cmd.Parameters.Add("@cambio", System.Data.SqlDbType.VarChar, 1).Value = MainMod.cambio;
+                    cmd.Parameters.Add("@valcambio", System.Data.SqlDbType.Money).Value = MainMod.valcambio;
+                    cmd.Parameters.Add("@vendedorfixo", System.Data.SqlDbType.VarChar, 2).Value = "";
+                    cmd.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 10).Value = Lote;
+                    cmd.Parameters.Add("@DataValidade", System.Data.SqlDbType.VarChar, 10).Value = DataValidade;
+                    cmd.Parameters.Add("@DataFabrico", System.Data.SqlDbType.VarChar, 10).Value = DataFabrico;
+                    cmd.Parameters.Add("@TaxaIRS", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@IncidIRS", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@ValorIRS", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@NumControlo", System.Data.SqlDbType.VarChar, 8).Value = numcontrolo;
+                    cmd.Parameters.Add("@Rotura", System.Data.SqlDbType.VarChar, 4).Value = "";
+                    cmd.Parameters.Add("@SelecFecha", System.Data.SqlDbType.Int).Value = 1;
+                    cmd.Parameters.Add("@Ordem_EDI", System.Data.SqlDbType.Int).Value = 0;
+                    cmd.Parameters.Add("@DataDevolucao", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@Identifica", System.Data.SqlDbType.VarChar, 50).Value = Guid.NewGuid().ToString();
+                    cmd.Parameters.Add("@Paletes", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@Pecas", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@DocPublicidade", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@DocAssinatura", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@NumOrdemAssiPub", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@Bonus", System.Data.SqlDbType.Int).Value = 0;
+                    cmd.Parameters.Add("@CodigoBarras", System.Data.SqlDbType.VarChar, 40).Value = "";
+
+                    // A nonzero quantidade_rotura records a stock shortage. Only the order line is
+                    // written, with that quantity and the ruptura code, and no stock movement is
+                    // created.
+                    if (quantidade_rotura == 0)
+                    {
+                        cmd.CommandText = strSQL.ToString();
+                        cmd.ExecuteNonQuery();
+                    }
+
+                    // The same command is reused for the order line, so the movement parameters are
+                    // cleared first. This prevents names such as @descricao being added twice.
+                    cmd.Parameters.Clear();
+
+                    strSQL = new System.Text.StringBuilder();
+
+                    strSQL.Append("INSERT into CliLinEnc (");
+                    strSQL.Append("NumEnc,numordem,numRegi,codproduto,descricao,precovenda,precoAplic,precofixo,");
+                    strSQL.Append("Upcusto,PMC,desc1,desc2,desc3,ivatabvenda,ivataxavenda,ivatabcompra,ivataxacompra,");
+                    strSQL.Append("quantidade,tipomov,tipofac,datamov,unidadevenda,estacao,sexo,referencia,modelo,cor,tamanho,comprimento,fornece,");
+                    strSQL.Append("chave,numencfor,vendedor,obslinha,quantcubicagem,Cubicagem1,Cubicagem2,Cubicagem3,QuantConvert,Paletes,pecas,");
+                    strSQL.Append("utilizador,datasys,estado_pda,forcada,numcontrolo,rotura)");
+                    strSQL.Append(" VALUES (");
+                    strSQL.Append("@NumEnc,@numordem,@numRegi,@codproduto,@descricao,@precovenda,@precoAplic,@precofixo,");
+                    strSQL.Append("@Upcusto,@PMC,@desc1,@desc2,@desc3,@ivatabvenda,@ivataxavenda,@ivatabcompra,@ivataxacompra,");
+                    strSQL.Append("@quantidade,@tipomov,@tipofac,@datamov,@unidadevenda,@estacao,@sexo,@referencia,@modelo,@cor,@tamanho,@comprimento,@fornece,");
+                    strSQL.Append("@chave,@numencfor,@vendedor,@obslinha,@quantcubicagem,@Cubicagem1,@Cubicagem2,@Cubicagem3,@QuantConvert,@Paletes,@pecas,");
+                    // estado_pda is fixed at 1 and datasys comes from the server clock.
+                    strSQL.Append("@utilizador,getdate(),1,@forcada,@numcontrolo,@rotura)");
+
+
+                    cmd.Parameters.Add("@NumEnc", System.Data.SqlDbType.VarChar, 10).Value = NumEnc;
+                    cmd.Parameters.Add("@numordem", System.Data.SqlDbType.VarChar, 6).Value = NumOrdem;
+                    cmd.Parameters.Add("@codproduto", System.Data.SqlDbType.VarChar, 15).Value = clsProduto.Codigo;
+                    cmd.Parameters.Add("@descricao", System.Data.SqlDbType.VarChar, 50).Value = clsProduto.Descricao;
+                    cmd.Parameters.Add("@precovenda", System.Data.SqlDbType.Money).Value = Preco;
+                    cmd.Parameters.Add("@precoaplic", System.Data.SqlDbType.Money).Value = curPrecoAplic;
+                    cmd.Parameters.Add("@precofixo", System.Data.SqlDbType.VarChar, 1).Value = "0";
+                    cmd.Parameters.Add("@upcusto", System.Data.SqlDbType.Money).Value = clsProduto.UPCusto;
+                    cmd.Parameters.Add("@pmc", System.Data.SqlDbType.Money).Value = clsProduto.PMCusto;
+                    cmd.Parameters.Add("@desc1", System.Data.SqlDbType.Money).Value = Desc1P;
+                    cmd.Parameters.Add("@desc2", System.Data.SqlDbType.Money).Value = Desc2P;
+                    cmd.Parameters.Add("@desc3", System.Data.SqlDbType.Money).Value = Desc3P;
+                    cmd.Parameters.Add("@ivatabvenda", System.Data.SqlDbType.VarChar, 2).Value = clsProduto.IvaTabVenda;
+                    cmd.Parameters.Add("@ivatabcompra", System.Data.SqlDbType.VarChar, 2).Value = clsProduto.IvaTabCompra;
+                    cmd.Parameters.Add("@ivataxavenda", System.Data.SqlDbType.Money).Value = clsProduto.IvaTaxaVenda;
+                    cmd.Parameters.Add("@ivataxacompra", System.Data.SqlDbType.Money).Value = clsProduto.IvaTaxaCompra;
+
+                    cmd.Parameters.Add("@tipofac", System.Data.SqlDbType.VarChar, 3).Value = MainMod.utilizador_tipomov;
+                    cmd.Parameters.Add("@numregi", System.Data.SqlDbType.BigInt).Value = numRegi;
+                    if (quantidade_rotura == 0)
+                    {
+                        cmd.Parameters.Add("@quantidade", System.Data.SqlDbType.Money).Value = QuantN;
+                        cmd.Parameters.Add("@rotura", System.Data.SqlDbType.VarChar, 8).Value = "";
+                    }
+                    else
+                    {
+                        cmd.Parameters.Add("@quantidade", System.Data.SqlDbType.Money).Value = quantidade_rotura;
+                        cmd.Parameters.Add("@rotura", System.Data.SqlDbType.VarChar, 8).Value = ruptura;
+                    }
+                    cmd.Parameters.Add("@tipomov", System.Data.SqlDbType.VarChar, 2).Value = "S";
+                    cmd.Parameters.Add("@datamov", System.Data.SqlDbType.VarChar, 10).Value = Data;
+                    cmd.Parameters.Add("@unidadevenda", System.Data.SqlDbType.VarChar, 3).Value = clsProduto.UnidadeVenda;
+                    cmd.Parameters.Add("@estacao", System.Data.SqlDbType.VarChar, 1).Value = "";
+                    cmd.Parameters.Add("@sexo", System.Data.SqlDbType.VarChar, 1).Value = "";
+                    cmd.Parameters.Add("@referencia", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@modelo", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@cor", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@tamanho", System.Data.SqlDbType.VarChar, 5).Value = "";
+                    cmd.Parameters.Add("@comprimento", System.Data.SqlDbType.VarChar, 5).Value = "";
+                    cmd.Parameters.Add("@fornece", System.Data.SqlDbType.VarChar, 10).Value = clsProduto.Fornecedor;
+                    cmd.Parameters.Add("@chave", System.Data.SqlDbType.Text).Value = "";
+                    cmd.Parameters.Add("@numencfor", System.Data.SqlDbType.VarChar, 10).Value = "";
+                    cmd.Parameters.Add("@vendedor", System.Data.SqlDbType.VarChar, 2).Value = Vendedor;
+                    cmd.Parameters.Add("@obslinha", System.Data.SqlDbType.Text).Value = ObsLin;
+                    cmd.Parameters.Add("@quantcubicagem", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@cubicagem1", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@cubicagem2", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@cubicagem3", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@quantconvert", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@paletes", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@pecas", System.Data.SqlDbType.Money).Value = 0;
+                    cmd.Parameters.Add("@forcada", System.Data.SqlDbType.Int).Value = forcado;
+                    cmd.Parameters.Add("@utilizador", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_codigo;
+                    cmd.Parameters.Add("@numcontrolo", System.Data.SqlDbType.VarChar, 8).Value = numcontrolo;
                     cmd.CommandText = strSQL.ToString();
                     cmd.ExecuteNonQuery();
                 }
-
-                // The same command is reused for the order line, so the movement parameters are
-                // cleared first. This prevents names such as @descricao being added twice.
-                cmd.Parameters.Clear();
-
-                strSQL = new System.Text.StringBuilder();
-
-                strSQL.Append("INSERT into CliLinEnc (");
-                strSQL.Append("NumEnc,numordem,numRegi,codproduto,descricao,precovenda,precoAplic,precofixo,");
-                strSQL.Append("Upcusto,PMC,desc1,desc2,desc3,ivatabvenda,ivataxavenda,ivatabcompra,ivataxacompra,");
-                strSQL.Append("quantidade,tipomov,tipofac,datamov,unidadevenda,estacao,sexo,referencia,modelo,cor,tamanho,comprimento,fornece,");
-                strSQL.Append("chave,numencfor,vendedor,obslinha,quantcubicagem,Cubicagem1,Cubicagem2,Cubicagem3,QuantConvert,Paletes,pecas,");
-                strSQL.Append("utilizador,datasys,estado_pda,forcada,numcontrolo,rotura)");
-                strSQL.Append(" VALUES (");
-                strSQL.Append("@NumEnc,@numordem,@numRegi,@codproduto,@descricao,@precovenda,@precoAplic,@precofixo,");
-                strSQL.Append("@Upcusto,@PMC,@desc1,@desc2,@desc3,@ivatabvenda,@ivataxavenda,@ivatabcompra,@ivataxacompra,");
-                strSQL.Append("@quantidade,@tipomov,@tipofac,@datamov,@unidadevenda,@estacao,@sexo,@referencia,@modelo,@cor,@tamanho,@comprimento,@fornece,");
-                strSQL.Append("@chave,@numencfor,@vendedor,@obslinha,@quantcubicagem,@Cubicagem1,@Cubicagem2,@Cubicagem3,@QuantConvert,@Paletes,@pecas,");
-                // estado_pda is fixed at 1 and datasys comes from the server clock.
-                strSQL.Append("@utilizador,getdate(),1,@forcada,@numcontrolo,@rotura)");
-
-
-                cmd.Parameters.Add("@NumEnc", System.Data.SqlDbType.VarChar, 10).Value = NumEnc;
-                cmd.Parameters.Add("@numordem", System.Data.SqlDbType.VarChar, 6).Value = NumOrdem;
-                cmd.Parameters.Add("@codproduto", System.Data.SqlDbType.VarChar, 15).Value = clsProduto.Codigo;
-                cmd.Parameters.Add("@descricao", System.Data.SqlDbType.VarChar, 50).Value = clsProduto.Descricao;
-                cmd.Parameters.Add("@precovenda", System.Data.SqlDbType.Money).Value = Preco;
-                cmd.Parameters.Add("@precoaplic", System.Data.SqlDbType.Money).Value = curPrecoAplic;
-                cmd.Parameters.Add("@precofixo", System.Data.SqlDbType.VarChar, 1).Value = "0";
-                cmd.Parameters.Add("@upcusto", System.Data.SqlDbType.Money).Value = clsProduto.UPCusto;
-                cmd.Parameters.Add("@pmc", System.Data.SqlDbType.Money).Value = clsProduto.PMCusto;
-                cmd.Parameters.Add("@desc1", System.Data.SqlDbType.Money).Value = Desc1P;
-                cmd.Parameters.Add("@desc2", System.Data.SqlDbType.Money).Value = Desc2P;
-                cmd.Parameters.Add("@desc3", System.Data.SqlDbType.Money).Value = Desc3P;
-                cmd.Parameters.Add("@ivatabvenda", System.Data.SqlDbType.VarChar, 2).Value = clsProduto.IvaTabVenda;
-                cmd.Parameters.Add("@ivatabcompra", System.Data.SqlDbType.VarChar, 2).Value = clsProduto.IvaTabCompra;
-                cmd.Parameters.Add("@ivataxavenda", System.Data.SqlDbType.Money).Value = clsProduto.IvaTaxaVenda;
-                cmd.Parameters.Add("@ivataxacompra", System.Data.SqlDbType.Money).Value = clsProduto.IvaTaxaCompra;
-
-                cmd.Parameters.Add("@tipofac", System.Data.SqlDbType.VarChar, 3).Value = MainMod.utilizador_tipomov;
-                cmd.Parameters.Add("@numregi", System.Data.SqlDbType.BigInt).Value = numRegi;
-                if (quantidade_rotura == 0)
-                {
-                    cmd.Parameters.Add("@quantidade", System.Data.SqlDbType.Money).Value = QuantN;
-                    cmd.Parameters.Add("@rotura", System.Data.SqlDbType.VarChar, 8).Value = "";
-                }
-                else
-                {
-                    cmd.Parameters.Add("@quantidade", System.Data.SqlDbType.Money).Value = quantidade_rotura;
-                    cmd.Parameters.Add("@rotura", System.Data.SqlDbType.VarChar, 8).Value = ruptura;
-                }
-                cmd.Parameters.Add("@tipomov", System.Data.SqlDbType.VarChar, 2).Value = "S";
-                cmd.Parameters.Add("@datamov", System.Data.SqlDbType.VarChar, 10).Value = Data;
-                cmd.Parameters.Add("@unidadevenda", System.Data.SqlDbType.VarChar, 3).Value = clsProduto.UnidadeVenda;
-                cmd.Parameters.Add("@estacao", System.Data.SqlDbType.VarChar, 1).Value = "";
-                cmd.Parameters.Add("@sexo", System.Data.SqlDbType.VarChar, 1).Value = "";
-                cmd.Parameters.Add("@referencia", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@modelo", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@cor", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@tamanho", System.Data.SqlDbType.VarChar, 5).Value = "";
-                cmd.Parameters.Add("@comprimento", System.Data.SqlDbType.VarChar, 5).Value = "";
-                cmd.Parameters.Add("@fornece", System.Data.SqlDbType.VarChar, 10).Value = clsProduto.Fornecedor;
-                cmd.Parameters.Add("@chave", System.Data.SqlDbType.Text).Value = "";
-                cmd.Parameters.Add("@numencfor", System.Data.SqlDbType.VarChar, 10).Value = "";
-                cmd.Parameters.Add("@vendedor", System.Data.SqlDbType.VarChar, 2).Value = Vendedor;
-                cmd.Parameters.Add("@obslinha", System.Data.SqlDbType.Text).Value = ObsLin;
-                cmd.Parameters.Add("@quantcubicagem", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@cubicagem1", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@cubicagem2", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@cubicagem3", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@quantconvert", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@paletes", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@pecas", System.Data.SqlDbType.Money).Value = 0;
-                cmd.Parameters.Add("@forcada", System.Data.SqlDbType.Int).Value = forcado;
-                cmd.Parameters.Add("@utilizador", System.Data.SqlDbType.VarChar, 2).Value = MainMod.utilizador_codigo;
-                cmd.Parameters.Add("@numcontrolo", System.Data.SqlDbType.VarChar, 8).Value = numcontrolo;
-                cmd.CommandText = strSQL.ToString();
-                cmd.ExecuteNonQuery();
+                cmd.Dispose();
             }
-            cmd.Dispose();
-            conn.Close(); //close
-            conn.Dispose();
+            finally
+            {
+                conn.Close(); //close
+                conn.Dispose();
+            }
             return retorno;
         }
 

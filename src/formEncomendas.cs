@@ -265,6 +265,8 @@ namespace JalroMex
 					}
 				
 					formEncomendasIns frmEncomenda = new formEncomendasIns(numenc, cliente, numregisto);
+					// The wait window is always on top, so it goes before the order or the message opens.
+					MainMod.fwait.Hide();
 				
 					if (frmEncomenda.ActivaLock())
 					{

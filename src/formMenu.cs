@@ -63,7 +63,7 @@ namespace JalroMex
         /// Loads company number formats and exchange rate, then the current user's warehouse and
         /// pricing setup, then what that user's movement type affects. Returns false only on a
         /// SqlException, with the message already shown; missing rows leave earlier values
-        /// untouched.
+        /// untouched, except the warehouse, which is cleared when no user row matches.
         /// </summary>
         bool LoadConfiguracoesEmpresa()
         {
@@ -106,7 +106,9 @@ namespace JalroMex
 
                 rd = command.ExecuteReader();
                 // Every user row is read and matched by login without regard to case, because the
-                // SQL login from config.xml is also the application user.
+                // SQL login from config.xml is also the application user. A login with no row
+                // keeps no earlier user's warehouse, so its orders stay blocked.
+                MainMod.utilizador_armazem = "";
                 while (rd.Read())
                 {
                     if (MainMod.SQLLogin.ToLower() == rd["login"].ToString().ToLower())

@@ -222,6 +222,9 @@ namespace JalroMex
         /// </summary>
         private void butEliminar_Click(object sender, EventArgs e)
         {
+            // An empty review has no current line to delete.
+            if (gridEncomenda.Rows.Count <= 1)
+                return;
 
             MainMod.fwait.Mostra("Aguarde por Favor!");
 

@@ -48,6 +48,16 @@ namespace JalroMex.Tests
                 Ajuda.Clique(menu, "butConfiguracoes_Click");
                 Assert.Equal(Color.Red, Ajuda.Campo<Button>(menu, "butEncomendas").ForeColor);
             }
+
+            servidor.Valor("update utilconfgeral set armazem='01'");
+            servidor.CarregaEmpresa();
+            servidor.Valor("delete from utilconfgeral");
+            using (formMenu menu = new formMenu())
+            {
+                Ajuda.QuandoAbrir<formConfigura>(f => Ajuda.Chama(f, "formConfigura_KeyUp", f, new KeyEventArgs(Keys.Escape)));
+                Ajuda.Clique(menu, "butConfiguracoes_Click");
+                Assert.Equal(Color.Red, Ajuda.Campo<Button>(menu, "butEncomendas").ForeColor);
+            }
         }
 
         [Fact]
@@ -63,6 +73,9 @@ namespace JalroMex.Tests
                 Assert.Equal("Adega Rocha", grid.GetData(1, "cliented"));
                 Assert.Equal("Cafe Central", grid.GetData(2, "cliented"));
                 Assert.Equal("1001", grid.GetData(3, "numenc"));
+                Ajuda.QuandoAbrir<formEncomendasIns>(f => f.DialogResult = DialogResult.Cancel);
+                Ajuda.Clique(form, "butSeleccionar_Click");
+                Assert.False(MainMod.fwait.Visible);
 
                 Assert.True((bool)Ajuda.Chama(form, "CheckEncomenda", "1002"));
                 Assert.False((bool)Ajuda.Chama(form, "CheckEncomenda", "1004x"));
@@ -106,6 +119,13 @@ namespace JalroMex.Tests
             Assert.Equal(0, servidor.Valor("select count(*) from clilinenc where numenc='0999' and tipomov='S'"));
             Assert.Equal(0, servidor.Valor("select count(*) from clilinenc where numenc='0999' and numordem=@n and estado_pda<>0", "@n", numordem));
             Assert.Equal("", servidor.Valor("select rotura from ReqPedidosCopia where numcontrolo='77'"));
+
+            using (formVerEncomenda vazia = new formVerEncomenda("1001", 1, "", "C001"))
+            {
+                Ajuda.Chama(vazia, "formVerEncomenda_Load", vazia, EventArgs.Empty);
+                Ajuda.Chama(vazia, "formVerEncomenda_KeyUp", vazia, new KeyEventArgs(Keys.F12));
+                Assert.Equal(DialogResult.None, vazia.DialogResult);
+            }
         }
 
         [Fact]
@@ -134,6 +154,10 @@ namespace JalroMex.Tests
             servidor.Valor("update tabdescontos set DescPro='S' where PrecoDesc='D'");
             servidor.Valor("update produtos set descontovenda1=7 where codigo='P001'");
             Assert.Equal(new double[] { 1, 1.20, 7, 0, 0 }, ver("C001", "P001"));
+            servidor.Valor(insere, "@ini", "", "@fim", "2026-12-31", "@tipo", "P", "@preco", 9, "@pro", "", "@d1", 0);
+            Assert.Equal(new double[] { 1, 1.20, 7, 0, 0 }, ver("C001", "P001"));
+            servidor.Valor(insere, "@ini", "2026-12-12", "@fim", "2026-12-14", "@tipo", "P", "@preco", 0.45, "@pro", "", "@d1", 0);
+            Assert.Equal(new double[] { 1, 0.45, 5, 0, 0 }, ver("C001", "P001"));
         }
 
         [Fact]

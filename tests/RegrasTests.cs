@@ -28,6 +28,11 @@ namespace JalroMex.Tests
             Assert.Equal(13, eg.ArredondaVal(12.991, 2, 3));
             Assert.Equal(12.05, eg.ArredondaVal(12.056, 2, 2));
             Assert.Equal(-12.34, eg.ArredondaVal(-12.3456, 2, 2));
+            Assert.Equal(0.03, eg.ArredondaVal(0.03495, 2, 1));
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-PT");
+            Assert.Equal(12.34, eg.ArredondaVal(12.3456, 2, 2));
+            Assert.Equal(13, eg.ArredondaVal(12.3, 0, 3));
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         }
 
         [Fact]
