@@ -39,8 +39,7 @@ namespace JalroMex
         {
             get
             {
-                int w = this.comboSel.SelectedIndex;
-                if (w >= 0)
+                if (comboSel.SelectedIndex >= 0)
                     return (string)(comboSel.SelectedValue);
                 else
                     return mvChave;

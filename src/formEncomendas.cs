@@ -196,8 +196,8 @@ namespace JalroMex
 			}
 			catch (Exception exception)
 			{
-				formMensagem MsgBox = new formMensagem("Não foi possível carregar a lista de encomendas!", exception.Message, System.Drawing.Color.Red, System.Drawing.Color.Black);
-				MsgBox.ShowDialog();
+				formMensagem msg = new formMensagem("Não foi possível carregar a lista de encomendas!", exception.Message, System.Drawing.Color.Red, System.Drawing.Color.Black);
+				msg.ShowDialog();
 			}
 			
 			// Outside the try, so the connection is disposed on failure too.
@@ -256,8 +256,8 @@ namespace JalroMex
 					{
 						MainMod.fwait.Hide();
 
-						formMensagem MsgBox = new formMensagem("Esta encomenda já foi satisfeita por outro utilizador!","Tente novamente!", System.Drawing.Color.Black, System.Drawing.Color.Black);
-						MsgBox.ShowDialog();
+						formMensagem msg = new formMensagem("Esta encomenda já foi satisfeita por outro utilizador!","Tente novamente!", System.Drawing.Color.Black, System.Drawing.Color.Black);
+						msg.ShowDialog();
 						// Reloads so the finished order leaves the list, and the reload turns the
 						// timer back on.
 						butRefresh_Click(new object(), new System.EventArgs());
@@ -276,8 +276,8 @@ namespace JalroMex
 					}
 					else
 					{
-						formMensagem MsgBox = new formMensagem("Encomenda em uso por outro utilizador!", "Não pode usar esta encomenda.Selecione outra por favor.", System.Drawing.Color.Black, System.Drawing.Color.Black);
-						MsgBox.ShowDialog();
+						formMensagem msg = new formMensagem("Encomenda em uso por outro utilizador!", "Não pode usar esta encomenda.Selecione outra por favor.", System.Drawing.Color.Black, System.Drawing.Color.Black);
+						msg.ShowDialog();
 					}
 				
 					frmEncomenda.Dispose();

@@ -29,7 +29,7 @@ namespace JalroMex
 	public class formEncomendasInsQuantidade : System.Windows.Forms.Form
 	{
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label labelQuantidade;
 
 		public Valor evalQuantidade;
 		private System.Windows.Forms.Button butSair;
@@ -58,18 +58,18 @@ namespace JalroMex
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.label1 = new System.Windows.Forms.Label();
+			this.labelQuantidade = new System.Windows.Forms.Label();
 			this.butSair = new System.Windows.Forms.Button();
 			this.butSeleccionar = new System.Windows.Forms.Button();
 			this.evalQuantidade = new JalroMex.Valor();
 			this.SuspendLayout();
 			// 
-			// label1
+			// labelQuantidade
 			// 
-			this.label1.Location = new System.Drawing.Point(15, 12);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(104, 17);
-			this.label1.Text = "Quantidade :";
+			this.labelQuantidade.Location = new System.Drawing.Point(15, 12);
+			this.labelQuantidade.Name = "labelQuantidade";
+			this.labelQuantidade.Size = new System.Drawing.Size(104, 17);
+			this.labelQuantidade.Text = "Quantidade :";
 			// 
 			// butSair
 			// 
@@ -107,7 +107,7 @@ namespace JalroMex
 			this.ControlBox = false;
 			this.Controls.Add(this.butSair);
 			this.Controls.Add(this.butSeleccionar);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelQuantidade);
 			this.Controls.Add(this.evalQuantidade);
 			this.KeyPreview = true;
 			this.MaximizeBox = false;

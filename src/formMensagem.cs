@@ -45,7 +45,7 @@ namespace JalroMex
         }
         #endregion
         #region  Destruição
-        private void timer1_Tick(object sender, System.EventArgs e)
+        private void timerFecha_Tick(object sender, System.EventArgs e)
         {
             // Both timers stop before Close so no further tick updates the label of a closing
             // form.
@@ -53,7 +53,7 @@ namespace JalroMex
             timerFecha.Enabled = false;
             Close();
         }
-        private void timer2_Tick(object sender, System.EventArgs e)
+        private void timerConta_Tick(object sender, System.EventArgs e)
         {
             conta--;
             labelTimer.Text = string.Format("{0} segundos ",conta);
@@ -116,12 +116,12 @@ namespace JalroMex
             // timerFecha
             //
             this.timerFecha.Interval = 3000;
-            this.timerFecha.Tick += new System.EventHandler(this.timer1_Tick);
+            this.timerFecha.Tick += new System.EventHandler(this.timerFecha_Tick);
             //
             // timerConta
             //
             this.timerConta.Interval = 1000;
-            this.timerConta.Tick += new System.EventHandler(this.timer2_Tick);
+            this.timerConta.Tick += new System.EventHandler(this.timerConta_Tick);
             //
             // formMensagem
             //

@@ -169,8 +169,7 @@ namespace JalroMex
         #region Método formMenu_KeyUp
         private void formMenu_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            Keys tecla = e.KeyData;
-            switch (tecla)
+            switch (e.KeyData)
             {
 
                 case Keys.D1:

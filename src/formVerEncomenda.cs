@@ -9,7 +9,7 @@ namespace JalroMex
 {
     /// <summary>
     /// Shows the picked lines of a finished order, marks stock-outs in red, and lets the user
-    /// delete a line. The caller reads DialogResult: OK continues, Retry means a line was deleted
+    /// delete a line. The caller reads DialogResult: OK continues, Retry means a delete was tried
     /// and the order must be rebuilt.
     /// </summary>
     public class formVerEncomenda : System.Windows.Forms.Form
@@ -317,9 +317,7 @@ namespace JalroMex
         /// </summary>
         private void formVerEncomenda_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
-            Keys tecla = e.KeyData;
-
-            switch (tecla)
+            switch (e.KeyData)
             {
                 case Keys.F12:
                     this.butEliminar_Click(new object(), new System.EventArgs());
