@@ -399,36 +399,36 @@ namespace JalroMex
             // order.
             int min = int.MaxValue;
             int min2 = int.MaxValue;
-            int pw_RegistoEncontrado = 0;
+            int numRegistoEncontrado = 0;
 
             foreach (TabDescontosArray t in Promocoes)
             {
                 if (t.dias != -1)
                 {
-                    if ((t.dias > 0) && ((t.dias < min) || ((t.dias == min) && (t.numRegisto > pw_RegistoEncontrado))) && (t.dois <= min2))
+                    if ((t.dias > 0) && ((t.dias < min) || ((t.dias == min) && (t.numRegisto > numRegistoEncontrado))) && (t.dois <= min2))
                     {
                         min = t.dias;
                         min2 = t.dois;
-                        pw_RegistoEncontrado = t.numRegisto;
+                        numRegistoEncontrado = t.numRegisto;
                     }
                 }
                 else
                 {
                     // deu pa validar pois os descontos sao sem data
-                    if (pw_RegistoEncontrado == 0)
+                    if (numRegistoEncontrado == 0)
                     {
                         // pode ter sido validar por outro, para não dar wrong data
-                        pw_RegistoEncontrado = t.numRegisto;
+                        numRegistoEncontrado = t.numRegisto;
                     }
 
                 }
             }
             
 
-            // If no candidate was found, pw_RegistoEncontrado stays 0 and this query is expected
+            // If no candidate was found, numRegistoEncontrado stays 0 and this query is expected
             // to return no rows. In that case the loop below does nothing and the ordinary price
             // and discounts remain.
-            SqlCmd.CommandText = string.Format("select PrecoDesc,PrecoDigit,PrecoPro,Desc1Digit,Desc2Digit,Desc3Digit,DescCli,DescPro,DataInicial,DataFinal from tabdescontos with (nolock) where numregisto={0}", pw_RegistoEncontrado);
+            SqlCmd.CommandText = string.Format("select PrecoDesc,PrecoDigit,PrecoPro,Desc1Digit,Desc2Digit,Desc3Digit,DescCli,DescPro,DataInicial,DataFinal from tabdescontos with (nolock) where numregisto={0}", numRegistoEncontrado);
             rsTabDescontos = new System.Data.DataTable();
             tRs = new System.Data.SqlClient.SqlDataAdapter(SqlCmd);
             tRs.Fill(rsTabDescontos);
@@ -748,7 +748,7 @@ namespace JalroMex
         /// </summary>
         public double GetBonus(SqlConnection conn, string strCliente, string strProduto, string strArmazem, string strPDataREF, double curQuantidade, ref string codigobonus)
         {
-            double boBonus = 0;
+            double curBonus = 0;
             string Inicial = "";
             string Final = "";
             string Formula = "";
@@ -759,14 +759,14 @@ namespace JalroMex
 
             // Accepts undated bonus rows, and dated rows whose range contains strPDataREF. The
             // range test compares strings, so the dates need a sortable format.
-            string strData = " And ( (DataInicial='' and DataFinal='') or  (DataInicial<=@data and DataFinal>=@data)) ";
+            string strFiltroData = " And ( (DataInicial='' and DataFinal='') or  (DataInicial<=@data and DataFinal>=@data)) ";
 
             cDiversos cDiversos = new cDiversos();
             SqlCommand SqlCmd = new SqlCommand();
             SqlCmd.Connection = conn;
             System.Data.SqlClient.SqlDataReader rsBonus;
 
-            SqlCmd.CommandText = string.Format("Select * from Bonus  with (nolock) where Cliente=@cliente and Produto=@produto and Armazem=@armazem  {0} order by DataInicial,DataFinal", strData);
+            SqlCmd.CommandText = string.Format("Select * from Bonus  with (nolock) where Cliente=@cliente and Produto=@produto and Armazem=@armazem  {0} order by DataInicial,DataFinal", strFiltroData);
             SqlCmd.Parameters.Add("@cliente", System.Data.SqlDbType.VarChar).Value = strCliente ?? "";
             SqlCmd.Parameters.Add("@produto", System.Data.SqlDbType.VarChar).Value = strProduto ?? "";
             SqlCmd.Parameters.Add("@armazem", System.Data.SqlDbType.VarChar).Value = strArmazem ?? "";
@@ -842,8 +842,8 @@ namespace JalroMex
                     // Cumulative mode gives one offer per full limitemaximo units. For example,
                     // quantity 25, limit 10 and offer 2 give Floor(2.5) = 2, and 2 * 2 = 4 units.
                     // A limitemaximo of 0 divides by zero and gives Infinity here.
-                    boBonus = Math.Floor(curQuantidade / Maximo);
-                    boBonus = boBonus * Oferta;
+                    curBonus = Math.Floor(curQuantidade / Maximo);
+                    curBonus = curBonus * Oferta;
                 }
                 else
                 {
@@ -853,7 +853,7 @@ namespace JalroMex
                     {
                         if (curQuantidade <= Maximo)
                         {
-                            boBonus = Oferta;
+                            curBonus = Oferta;
                         }
                     }
                 }
@@ -861,7 +861,7 @@ namespace JalroMex
             rsBonus.Close();
             codigobonus = CodigoBonus;
 
-            return boBonus;
+            return curBonus;
         }
 
         /// <summary>
@@ -1268,7 +1268,7 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
                     double curVal1 = 0;
                     double curVal2 = 0;
                     double curVal3 = 0;
-                    double curValTemp = 0;
+                    double curTotalDesconto = 0;
                     double curValorIliq = 0;
 
 
@@ -1278,14 +1278,14 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
                     curVal3 = ((Preco * QuantN) - (curVal1 + curVal2)) * Desc3P / 100;
 
                     //Valor dos Descontos
-                    curValTemp = Arredonda_Valores(conn, "C", Cliente, ArredondaVal(curVal1, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal2, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal3, MainMod.DecimaisGeral, 1), TipoArredondamento.ValorProdutos_Desconto);
+                    curTotalDesconto = Arredonda_Valores(conn, "C", Cliente, ArredondaVal(curVal1, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal2, MainMod.DecimaisGeral, 1) + ArredondaVal(curVal3, MainMod.DecimaisGeral, 1), TipoArredondamento.ValorProdutos_Desconto);
 
 
                     //Valor Iliquido
                     curValorIliq = Arredonda_Valores(conn, "C", Cliente, Preco * QuantN, TipoArredondamento.ValorProdutos_Iliquido);
 
                     //Valor do IVA
-                    curValorIVA = (curValorIliq - curValTemp) * (clsProduto.IvaTaxaVenda / 100);
+                    curValorIVA = (curValorIliq - curTotalDesconto) * (clsProduto.IvaTaxaVenda / 100);
                     curValorIVA = Arredonda_Valores(conn, "C", Cliente, curValorIVA, TipoArredondamento.ValorProdutos_IVA);
 
                     cmd.Parameters.Add("@codigo", System.Data.SqlDbType.VarChar, 15).Value = clsProduto.Codigo;
@@ -1314,7 +1314,7 @@ string DataValidade, string DataFabrico, string Lote, string numcontrolo, string
                     cmd.Parameters.Add("@valdesconto2", System.Data.SqlDbType.Money).Value = curVal2;
                     cmd.Parameters.Add("@valdesconto3", System.Data.SqlDbType.Money).Value = curVal3;
                     cmd.Parameters.Add("@valdescontogeral", System.Data.SqlDbType.Money).Value = 0;
-                    cmd.Parameters.Add("@totaldesconto", System.Data.SqlDbType.Money).Value = curValTemp;
+                    cmd.Parameters.Add("@totaldesconto", System.Data.SqlDbType.Money).Value = curTotalDesconto;
                     cmd.Parameters.Add("@valdespesa", System.Data.SqlDbType.Money).Value = 0;
                     cmd.Parameters.Add("@despesaper", System.Data.SqlDbType.Money).Value = 0;
                     cmd.Parameters.Add("@ValorIliq", System.Data.SqlDbType.Money).Value = curValorIliq;

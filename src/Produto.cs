@@ -230,7 +230,7 @@ namespace JalroMex
             sqlstr.Append(" where Produtos.codigo=@codigo");
             // A null code is sent as an empty string rather than DBNull, since a null parameter
             // value would fail; an empty code then matches only a product whose code is empty.
-            cmd.Parameters.Add(new SqlParameter("@codigo", (object)codigo ?? String.Empty));
+            cmd.Parameters.Add(new SqlParameter("@codigo", codigo ?? String.Empty));
             cmd.CommandText = sqlstr.ToString();
             // The connection must already be open; the reader is closed and the command
             // disposed even when a read throws, so the connection is not left busy.
