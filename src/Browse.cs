@@ -176,8 +176,7 @@ namespace JalroMex
             {
                 //Se o cursor do rato está num "check box" alterna o valor.
                 HitTestInfo ht = grid.HitTest(e.X, e.Y);
-                HitTestTypeEnum nRegion = ht.Type;
-                if (nRegion == HitTestTypeEnum.None)
+                if (ht.Type == HitTestTypeEnum.None)
                 {
                     return;
                 }
@@ -307,7 +306,7 @@ namespace JalroMex
         /// <param name="Index"></param>
         public void SeleccionaItem(int Index)
         {
-            if (grid.Rows.Count > 1) //mais que 1 registos
+            if (grid.Rows.Count > 1) //pelo menos 1 registo
             {
                 // Setting row 0 first forces a change of current row even when Index is already
                 // the current row.
@@ -382,7 +381,6 @@ namespace JalroMex
 
             if (Index == -1)
                 Index = grid.Row;
-            // Removes the grid row only; the matching row in the table is not deleted here.
             grid.Rows.Remove(Index);
         }
         /// <summary>
@@ -404,10 +402,10 @@ namespace JalroMex
 
         public int Procura(object value, string ColumnName)
         {
-            int cc = FindCol(ColumnName);
+            int coluna = FindCol(ColumnName);
             // The search starts at row 1 to skip the header; a column name that is not found gives
             // -1 from FindCol.
-            return (grid.FindRow(value, 1, cc, false));
+            return (grid.FindRow(value, 1, coluna, false));
         }
         public void Carrega(DataTable table)
         {
@@ -453,8 +451,7 @@ namespace JalroMex
                 C1.Win.C1FlexGrid.Column col;
                 col = grid.Cols[i];
                 BrowseColsProps props = (BrowseColsProps)col.UserData;
-                // Only columns created with autosize are resized; the hidden Row_Index column has
-                // AutoSize false.
+                // Only columns created with autosize are resized.
                 if (props.AutoSize == true)
                     grid.AutoSizeCol(i);
             }

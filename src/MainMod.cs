@@ -41,7 +41,7 @@ namespace JalroMex
 
         internal static string getApplicationDir()
         {
-            // CodeBase is a file URI; LocalPath gives the folder as a local path.
+            // CodeBase is a file URI; LocalPath gives its file path, GetDirectoryName the folder.
             return Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         }
 

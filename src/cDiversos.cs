@@ -22,9 +22,7 @@ namespace JalroMex
             if (frac == 0.5)
                 valor = valor + 0.000000000001;
 
-            val = Math.Round(valor, decimais);
-
-            return val;
+            return Math.Round(valor, decimais);
         }
 
         /// <summary>
@@ -175,12 +173,12 @@ namespace JalroMex
         /// </summary>
         public void Espera(double milisecs)
         {
-            DateTime intTempo = System.DateTime.Now;
+            DateTime inicio = System.DateTime.Now;
             TimeSpan milis;
 
             do
             {
-                milis = System.DateTime.Now - intTempo;
+                milis = System.DateTime.Now - inicio;
 
             } while (milis.TotalMilliseconds < milisecs);
 

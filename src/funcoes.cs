@@ -111,9 +111,9 @@ namespace JalroMex
         /// <summary>
         /// Converter Número em extenso
         /// </summary>
-        public static string extenso(double Var0, string Cambio, string Sexo)
+        public static string extenso(double valor, string Cambio, string Sexo)
         {
-            // Var0=Número a converter, Cambio=Unidade de troca, Sexo=Adgetivo
+            // valor=Número a converter, Cambio=Unidade de troca, Sexo=Adgetivo
 
             string[] um_singular = new string[10];
             string[] dezenas = new string[9];
@@ -217,7 +217,7 @@ namespace JalroMex
 
             // ToString and sep_dec both use the current culture, so the separator search matches
             // what was written.
-            rem = Var0.ToString();
+            rem = valor.ToString();
 
             // Operações para o tratamento dos centimos
             rem = rem.Trim();    // Eliminar espaços desnecessários
@@ -242,8 +242,8 @@ namespace JalroMex
             espaco_iz = rem.Length;
 
             // Right-aligns the amount into 12 characters: positions 0-2 are millions, 3-5
-            // thousands, 6-8 units, 9 the separator and 10-11 cents. For example, 1234.5 becomes "
-            // 1234.50". The layout holds at most nine integer digits.
+            // thousands, 6-8 units, 9 the separator and 10-11 cents. For example, 1234.5 becomes
+            // "     1234.50". The layout holds at most nine integer digits.
             for (int i = 0; i < (12 - espaco_iz); i++)
             {
                 inteiro = inteiro + " ";
