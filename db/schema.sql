@@ -1,6 +1,7 @@
 -- Schema of the company database used by the JalroMex warehouse handheld.
 -- Only the tables, columns and stored procedures that src/ reads or writes.
--- Dates are varchar(10) year-first text ('2026-12-13'); datasys is varchar(19) text.
+-- Dates are varchar(10) year-first text ('2026-12-13'); the datasys of clilinenc and MovProduto
+-- is varchar(19) text.
 -- Stock balance procedures (SaldoProduto*): entries (afectastk 'E...') add quantnormal, exits
 -- ('S...') take it away. Blank filters arrive as '%', so every filter compares with LIKE.
 

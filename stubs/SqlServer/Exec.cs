@@ -59,13 +59,13 @@ namespace SqlServerStub
                 return;
             }
 
-            string w1 = Regex.Match(t.Trim().ToLowerInvariant(), @"^\w+").Value;
+            string verb = Regex.Match(t.Trim().ToLowerInvariant(), @"^\w+").Value;
             using (var cmd = Command(t))
             using (var r = cmd.ExecuteReader())
             {
                 if (r.FieldCount > 0) { ResultSet(r); return; }
-                int cur = w1 == "insert" ? 0xC3 : w1 == "update" ? 0xC5 : w1 == "delete" ? 0xC4 : 0;
-                W.Done(doneToken, cur != 0 ? 0x11 : 0x01, cur, cur != 0 ? r.RecordsAffected : 0);
+                int curCmd = verb == "insert" ? 0xC3 : verb == "update" ? 0xC5 : verb == "delete" ? 0xC4 : 0;
+                W.Done(doneToken, curCmd != 0 ? 0x11 : 0x01, curCmd, curCmd != 0 ? r.RecordsAffected : 0);
             }
         }
 

@@ -23,7 +23,7 @@ namespace SqlServerStub
     {
         public MemoryStream Buf = new MemoryStream();
         public int LastDone = -1;
-        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // Latin1_General_CI_AS
+        public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
 
         public void B(int b) { Buf.WriteByte((byte)b); }
         public void U16(int v) { B(v); B(v >> 8); }
@@ -103,7 +103,7 @@ namespace SqlServerStub
             bool text = t == 0x23, chars = text || t == 0xA7 || t == 0xE7;
             if (!chars && t != 0x26 && t != 0x6D && t != 0x6E) throw new SqlErr(50000, "Unsupported parameter type 0x" + t.ToString("X2") + ".");
             p.MaxLen = text ? I32() : chars ? U16() : B();
-            if (chars) P += 5; // collation
+            if (chars) P += TdsWriter.Collation.Length;
             p.TypeInfo = new byte[P - start]; Array.Copy(D, start, p.TypeInfo, 0, P - start);
 
             int n = text ? I32() : chars ? U16() : B();
