@@ -98,7 +98,11 @@ namespace JalroMex.Tests
             Assert.True(primeiro.ActivaLock());
             Assert.False(segundo.ActivaLock());
             primeiro.CloseLock();
-            Assert.True(segundo.ActivaLock());
+            // The server drops the lock once it sees the first session end, which can lag the close.
+            bool livre = false;
+            for (int i = 0; i < 50 && !(livre = segundo.ActivaLock()); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.True(livre);
             segundo.CloseLock();
         }
 
